@@ -1,0 +1,127 @@
+using DotNetBrowser.Browser;
+using DotNetBrowser.Engine;
+using DotNetBrowser.Wpf;
+using System;
+using System.Windows.Controls;
+using Autodesk.Revit.UI;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.IO;
+using static System.Environment;
+
+namespace Layer.Client.WpfControls
+{
+    /// <summary>
+    /// Interaction logic for MainPage.xaml
+    /// </summary>
+    public partial class MainPage : Page, IDockablePaneProvider
+    {
+        private IBrowser _browser;
+        private IEngine _engine;
+
+        public MainPage()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// STAThread has an effect only on an entry point, so this method still runs on whichever
+        /// thread calls it.
+        /// </summary>
+        [STAThread]
+        public void Initialize(string key, string appName)
+        {
+            var path = Environment.GetFolderPath(SpecialFolder.ApplicationData);
+            // Two levels up from the add-in assembly, the folder whose References subfolder holds
+            // the browser binaries.
+            var directory = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
+
+            // Profile data is kept per browser library version, so an upgrade starts with a fresh
+            // profile.
+            var dataPath = Path.Combine(path, appName, "DotNetBrowserData", typeof(IBrowser).Assembly.GetName().Version.ToString());
+            var binariesPath = Path.Combine(directory, "References");
+
+            // The binaries are taken from the References folder rather than extracted.
+            var extractionOptions = new BinariesExtractionOptions(false, binariesPath);
+            extractionOptions.Chromium64BitPreferred = true;
+
+            try
+            {
+                // Off-screen rendering draws into the WPF view so that it can sit inside the Revit
+                // pane.
+                _engine = EngineFactory.Create(new EngineOptions.Builder()
+                {
+                    LicenseKey = key,
+                    RenderingMode = RenderingMode.OffScreen,
+                    UserDataDirectory = dataPath,
+                    BinariesExtractionOptions = extractionOptions,
+                }.Build());
+
+                _browser = _engine.CreateBrowser();
+
+                var view = new BrowserView();
+                view.InitializeFrom(_browser);
+
+                mainLayout.Children.Add(view);
+            }
+            catch (Exception)
+            {}
+        }
+
+        public void SetupDockablePane(DockablePaneProviderData data)
+        {
+            data.FrameworkElement = this;
+            data.InitialState = new DockablePaneState();
+            data.InitialState.DockPosition = DockPosition.Right;
+            // The pane stays hidden until code shows it.
+            data.VisibleByDefault = false;
+        }
+
+        public Task<string> LoadUrl(string url, string waitForUrl = null)
+        {
+            var tcs = new TaskCompletionSource<string>();
+
+            // Replaces the view with a fresh one bound to the same browser.
+            if (mainLayout.Children.Count >= 1)
+            {
+                mainLayout.Children.Clear();
+
+                var view = new BrowserView();
+                view.InitializeFrom(_browser);
+                mainLayout.Children.Add(view);
+            }
+
+            _browser.Navigation.LoadUrl(url);
+
+            // The task completes only when a redirect's URL starts with waitForUrl. A handler is
+            // added on every call and never removed, so earlier handlers keep running on later
+            // redirects.
+            if(waitForUrl != null)
+            {
+                _browser.Navigation.NavigationRedirected += (s, e) =>
+                {
+                    var redirectedUrl = e.Url;
+
+                    if (redirectedUrl.StartsWith(waitForUrl)) { tcs.TrySetResult(redirectedUrl); }
+                };
+            }
+            else { tcs.SetResult(null); }
+
+            return tcs.Task;
+        }
+
+        public async Task clearCahceAndCookies()
+        {
+            // The cache is cleared first, then cookies, which drops the stored sign-in.
+            await _browser.Profile.HttpCache.Clear();
+            await _browser.Profile.CookieStore.DeleteAllCookies();
+        }
+
+        public void dispose()
+        {
+            // The browser goes before the engine that created it.
+            _browser.Dispose();
+            _engine.Dispose();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Layer.Common.DataContracts.Firestore
+{
+    /// <summary>
+    /// Element mappings returned by the service.
+    /// </summary>
+    public sealed class ElementMappingsResponse : ResponseBase
+    {
+        public ElementMapping[] Mappings { get; set; }
+    }
+}

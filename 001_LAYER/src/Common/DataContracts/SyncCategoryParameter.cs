@@ -1,0 +1,12 @@
+namespace Layer.Common.DataContracts
+{
+    /// <summary>
+    /// One parameter to sync for a category within a project.
+    /// </summary>
+    public class SyncCategoryParameter
+    {
+        public string ProjectId { get; set; }
+        public string CategoryId { get; set; }
+        public Param Parameter { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Layer.Common.DataContracts
+{
+    /// <summary>
+    /// Batch of elements sent to the service in one sync call.
+    /// </summary>
+    public sealed class SyncRequest
+    {
+        public SyncElement[] Elements { get; set; }
+    }
+}

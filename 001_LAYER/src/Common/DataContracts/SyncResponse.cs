@@ -1,0 +1,8 @@
+namespace Layer.Common.DataContracts
+{
+    /// <summary>
+    /// Carries only the response code.
+    /// </summary>
+    public sealed class SyncResponse : ResponseBase
+    {}
+}
