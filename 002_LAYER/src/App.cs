@@ -2,9 +2,8 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
-using DataContracts;
-using LAYER.Attributes;
 using LAYER.Common;
+using LAYER.Common.DI;
 using LAYER.Common.Logger;
 using LAYER.Contracts;
 using LAYER.DataContracts;
@@ -352,14 +351,14 @@ namespace LAYER
         }
 
         /// <summary>
-        /// Every added, modified or deleted element is queued only while a project is bound
-        /// (ProjectId set) and pauseDocumentChange is false. The snapshot is saved at the end of
+        /// Every added, modified or deleted element is queued only while a model is bound
+        /// (ModelRevitId set) and pauseDocumentChange is false. The snapshot is saved at the end of
         /// each change event, so the queue survives a crash or restart.
         /// </summary>
         void ControlledApplication_DocumentChanged(object sender, DocumentChangedEventArgs e)
         {
             var doc = e.GetDocument();
-            var documentId = ProjectId;
+            var documentId = ModelRevitId;
 
             if (string.IsNullOrEmpty(documentId) || pauseDocumentChange)
                 return;
@@ -440,7 +439,7 @@ namespace LAYER
             if (deletedItemIds != null)
             {
                 // Deleted elements can no longer be fetched from the document, so only the id and
-                // the bound project id are recorded.
+                // the bound model id are recorded.
                 foreach (ElementId id in deletedItemIds)
                 {
                     var syncElement = new SyncElement()
@@ -714,7 +713,7 @@ namespace LAYER
 
         public void ShowAttachForm(Document document)
         {
-            var fileReference = ProjectId;
+            var fileReference = GetActiveDocumentId(document);
             var attach = new AttachForm(document, fileReference);
 
             if (attach.ShowDialog() == System.Windows.Forms.DialogResult.OK)

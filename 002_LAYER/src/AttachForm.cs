@@ -223,6 +223,11 @@ namespace LAYER
             }
         }
 
+        private void addProjectButton_Click(object sender, EventArgs e)
+        {
+            System.Diagnostics.Process.Start("https://app.example/dashboard?modal=create-project");
+        }
+
         /// <summary>
         /// Runs inside the LoadingForm. Only checked rows are sent, each as one CategoryModel keyed
         /// by this document's ID. Each model carries copies of its phase, workset and design option
@@ -259,7 +264,7 @@ namespace LAYER
                         bool fileSaved = false;
                         // This call blocks on Result. The UI reaction is queued with InvokeUI, and
                         // fileSaved is set and read inside that queued lambda.
-                        var response = App.Instance.Container.Resolve<IProjectManager>().AttachCategoriesToProject(App.UserContext, _doc, App.Instance.ProjectId, categories, _selectedProjectId).Result;
+                        var response = App.Instance.Container.Resolve<IProjectManager>().AttachCategoriesToProject(App.UserContext, _doc, _documentId, categories, _selectedProjectId).Result;
                         InvokeUI(() =>
                         {
                             switch (response.ResponseCode)
@@ -850,6 +855,7 @@ namespace LAYER
             this.addProjectLink.TabStop = true;
             this.addProjectLink.Text = "Don't yet have a project? Create one in Layer first by clicking here";
             this.addProjectLink.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.addProjectLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.addProjectButton_Click);
             // 
             // AttachForm
             // 

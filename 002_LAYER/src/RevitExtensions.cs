@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
 using Layer.Common.DataContracts;
+using Element = Autodesk.Revit.DB.Element;
 using ElementType = Autodesk.Revit.DB.ElementType;
 using SyncElementType = Layer.Common.DataContracts.Enums.ElementType;
 
@@ -93,9 +94,8 @@ namespace LAYER
         Parameter createdPhaseParam = element.get_Parameter(BuiltInParameter.ROOM_PHASE);
         if (createdPhaseParam?.HasValue ?? false)
         {
-          // The phase is found by comparing its id text to the parameter's display string, so a
-          // room whose display string is a phase name rather than an id yields -1.
-          Phase phase = phases.FirstOrDefault((Phase f) => f.Id.ToString() == createdPhaseParam.AsValueString());
+          // The phase is found by the element id the parameter holds.
+          Phase phase = phases.FirstOrDefault((Phase f) => f.Id == createdPhaseParam.AsElementId());
           if (phase == null)
           {
             return -1;
@@ -124,7 +124,7 @@ namespace LAYER
       return false;
     }
 
-    public static SyncElement GetSyncElement(Element element, string modelRevitId)
+    public static SyncElement GetSyncElement(this Element element, string modelRevitId)
     {
       ElementId id = element?.GetTypeId() ?? ElementId.InvalidElementId;
       IList<Parameter> parameters;
@@ -155,8 +155,8 @@ namespace LAYER
         };
       }
 
-      // Any element that is not a type is labelled Spatial.
-      SyncElementType type = ((!IsElementType(element)) ? SyncElementType.Spatial : SyncElementType.Type);
+      // Any element that is not a type is labelled Element.
+      SyncElementType type = ((!IsElementType(element)) ? SyncElementType.Element : SyncElementType.Type);
       return new SyncElement
       {
         CategoryId = element.Category.Id.ToString(),

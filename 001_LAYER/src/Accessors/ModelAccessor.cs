@@ -54,7 +54,7 @@ namespace LAYER.Accessors
             var projectIds = new List<string>();
             using (var client = new HttpClient())
             {
-                var url = "https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/users/" + userContext.LocalId + "/projects" 
+                var url = Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/users/" + userContext.LocalId + "/projects" 
                           + "?pageSize=300&fields=documents(fields%2Cname)%2CnextPageToken";
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
                 bool end = false;
@@ -102,13 +102,13 @@ namespace LAYER.Accessors
         public async Task SaveCategories(UserContext userContext, string projectPath,
             Category[] modelCategories, string modelRevitId)
         {
-            string url = "projects/example-project/databases/(default)/documents/";
+            string url = Configuration.FirestoreRootPath + "/";
             string projectId = StringUtility.LastSplit(projectPath, '/');
             var now = DateTime.Now;
             var projectCategories = new List<Category>();
             using (var client = new HttpClient())
             {
-                var parentUrl = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" + PathHelper.CategoriesPath(projectId));
+                var parentUrl = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + PathHelper.CategoriesPath(projectId));
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
                 var parentResponse = await client.GetAsync(parentUrl).ContinueWithLogging(parentUrl);
                 if (parentResponse.StatusCode == HttpStatusCode.OK)
@@ -221,7 +221,7 @@ namespace LAYER.Accessors
                                     revitId = new { stringValue = cat.RevitId },
                                     name = new { stringValue = cat.Name },
                                     updatedAt = new { timestampValue = now },
-                                    updatedBy = new { referenceValue = "projects/example-project/databases/(default)/documents/users/" + userContext.LocalId },
+                                    updatedBy = new { referenceValue = Configuration.FirestoreRootPath + "/users/" + userContext.LocalId },
                                 },
                                 name = url + projectPath + "/categories/" + cat.RevitId
                             },
@@ -366,9 +366,9 @@ namespace LAYER.Accessors
         /// Posts to the publish-completed function without an Authorization header, unlike
         /// PostModelDataOnlyAsync.
         /// </summary>
-        public static async Task<HttpResponseMessage> PostRevitPublishCompletedAsync(object data)
+        public static async Task<HttpResponseMessage> PostRevitPublishCompletedAsync(string userId, string[] files, Guid uploadGroupId, string mainFileName)
         {
-            var body = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
+            var body = new StringContent(JsonConvert.SerializeObject(new { userId, files, uploadGroupId, mainFileName }), Encoding.UTF8, "application/json");
             using (var client = new HttpClient())
             {
                 var url = new Uri(Configuration.FirestoreCloudFunctions + "forge-revitPublishCompleted");
@@ -395,7 +395,7 @@ namespace LAYER.Accessors
         {
             using (var client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/projects/" +
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/projects/" +
                                   projectId);
 
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
@@ -463,7 +463,7 @@ namespace LAYER.Accessors
             using (var client = new HttpClient())
             {
                 //get categores
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/projects/" + 
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/projects/" + 
                               projectId + 
                               "/categories?pageSize=500");
 
@@ -521,7 +521,7 @@ namespace LAYER.Accessors
             var resultCode = ResponseCodeType.Success;
             using (var client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" + 
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + 
                                   PathHelper.ProjectsPath() + "/" +
                                   projectId + 
                                   "/mappings");
@@ -693,7 +693,7 @@ namespace LAYER.Accessors
                     var requestBody = JsonConvert.SerializeObject(query);
                     // Running the query under the project path ":runQuery" limits the elements
                     // collection to that project.
-                    var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" + this.PathHelper.ProjectsPath() + "/" + projectId + ":runQuery");
+                    var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + this.PathHelper.ProjectsPath() + "/" + projectId + ":runQuery");
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
                     var response = await client.PostAsync(
                             url,
@@ -757,7 +757,7 @@ namespace LAYER.Accessors
                 {
                     //get elements
                     string query = StringUtility.FieldMaskQueryParameter(new[] { "revitId", "modelRevitId", "category",  "categoryId", "categoryLabel", "name" });
-                    var url = "https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" +
+                    var url = Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" +
                                       PathHelper.ProjectsPath() + "/" +
                                       projectId + 
                                       "/elements?" + 
@@ -815,7 +815,7 @@ namespace LAYER.Accessors
         {
             using (var client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/users/" + 
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/users/" + 
                                   userContext.LocalId +
                                   "?updateMask.fieldPaths=revitLocation");
 
@@ -910,7 +910,7 @@ namespace LAYER.Accessors
         {
             using (var client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/config/dev");
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/config/dev");
                 var content = await (await client.GetAsync(url)).Content.ReadAsStringAsync();
                 var cats = (JArray)JToken.Parse(content)["fields"]["includedCategories"]["arrayValue"]["values"];
                 var result = new List<string>();
@@ -929,7 +929,7 @@ namespace LAYER.Accessors
         /// </summary>
         public async Task<ElementExistResponse[]> ProjectElementsExist(UserContext userContext, string projectId, string[] elementIds)
         {
-            var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents:batchGet?fields=found(fields%2Cname)%2Cmissing");
+            var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + ":batchGet?fields=found(fields%2Cname)%2Cmissing");
 
             using (var client = new HttpClient())
             {
@@ -938,7 +938,7 @@ namespace LAYER.Accessors
                 foreach (var elementId in elementIds)
                 {
                     documentIds.Add(
-                        "projects/example-project/databases/(default)/documents/projects/" +
+                        Configuration.FirestoreRootPath + "/projects/" +
                         projectId +
                         "/elements/" +
                         elementId);
@@ -1104,7 +1104,7 @@ namespace LAYER.Accessors
         {
             using (var client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/config/app");
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/config/app");
                 HttpResponseMessage response =
                     Task.Run(() => client.GetAsync(url).ContinueWithLogging(url)).Result;
 
@@ -1197,7 +1197,7 @@ namespace LAYER.Accessors
                 };
 
                 var requestBody = JsonConvert.SerializeObject(query);
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" + PathHelper.ProjectsPath() + "/" + searchCriteria.ProjectId + ":runQuery");
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + PathHelper.ProjectsPath() + "/" + searchCriteria.ProjectId + ":runQuery");
                 
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
                 var response = await client.PostAsync(
@@ -1288,7 +1288,7 @@ namespace LAYER.Accessors
                 using (var client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
-                    string url = "https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" +
+                    string url = Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" +
                                  PathHelper.ProjectsPath() +
                                  "?pageSize=300&fields=documents(fields%2Cname)%2CnextPageToken";
 
@@ -1466,7 +1466,7 @@ namespace LAYER.Accessors
         {
             using (var client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" + path);
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + path);
                 var body = JsonConvert.SerializeObject(model);
                 var content = new StringContent(body, Encoding.UTF8, "application/json");
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
@@ -1491,7 +1491,7 @@ namespace LAYER.Accessors
         {
             using (var client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" + path);
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + path);
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
                 var body = string.Empty;
                 if (fields != null)
@@ -1521,7 +1521,7 @@ namespace LAYER.Accessors
         {
             using (var client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" + path);
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + path);
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
                 var response = await client.GetAsync(url).ContinueWithLogging(url);
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -1537,7 +1537,7 @@ namespace LAYER.Accessors
         {
             using (HttpClient client = new HttpClient())
             {
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" + path);
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + path);
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
                 var response = await client.DeleteAsync(url).ContinueWithLogging(url);
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -1571,7 +1571,7 @@ namespace LAYER.Accessors
                         writes = writes.Skip(i * this.BatchWriteThreshold).Take(this.BatchWriteThreshold).ToArray()
                     };
 
-                    var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents:commit");
+                    var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + ":commit");
                     var batchCommit = JsonConvert.SerializeObject(batchWrite);
                     HttpResponseMessage response =
                         await client.PostAsync(url, new StringContent(batchCommit, Encoding.UTF8, "application/json"));
@@ -1713,7 +1713,7 @@ namespace LAYER.Accessors
                         },
                         createdBy = new
                         {
-                            referenceValue = "projects/example-project/databases/(default)/documents/users/" + userId
+                            referenceValue = Configuration.FirestoreRootPath + "/users/" + userId
                         },
                         updatedAt = new
                         {
@@ -1721,7 +1721,7 @@ namespace LAYER.Accessors
                         },
                         updatedBy = new
                         {
-                            referenceValue = "projects/example-project/databases/(default)/documents/users/" + userId
+                            referenceValue = Configuration.FirestoreRootPath + "/users/" + userId
                         },
                         status = new 
                         {
@@ -1820,7 +1820,7 @@ namespace LAYER.Accessors
                             },
                             updatedBy = new
                             {
-                                referenceValue = "projects/example-project/databases/(default)/documents/users/" +
+                                referenceValue = Configuration.FirestoreRootPath + "/users/" +
                                                  userId
                             },
                         },
@@ -1850,7 +1850,7 @@ namespace LAYER.Accessors
                             },
                             updatedBy = new
                             {
-                                referenceValue = "projects/example-project/databases/(default)/documents/users/" +
+                                referenceValue = Configuration.FirestoreRootPath + "/users/" +
                                                  userId
                             },
                            
@@ -1887,7 +1887,7 @@ namespace LAYER.Accessors
                         },
                         updatedBy = new
                         {
-                            referenceValue = "projects/example-project/databases/(default)/documents/users/" + userId
+                            referenceValue = Configuration.FirestoreRootPath + "/users/" + userId
                         },
                         deletedAt = new
                         {
@@ -1895,7 +1895,7 @@ namespace LAYER.Accessors
                         },
                         deletedBy = new
                         {
-                            referenceValue = "projects/example-project/databases/(default)/documents/users/" + userId
+                            referenceValue = Configuration.FirestoreRootPath + "/users/" + userId
                         },
                     },
                     name = $"{Configuration.FirestoreRootPath}/{PathHelper.ElementsPath(element.ProjectId)}/{element.Id}",
@@ -1930,7 +1930,7 @@ namespace LAYER.Accessors
                         },
                         updatedBy = new
                         {
-                            referenceValue = "projects/example-project/databases/(default)/documents/users/" + userId
+                            referenceValue = Configuration.FirestoreRootPath + "/users/" + userId
                         },
                     },
                     name = $"{Configuration.FirestoreRootPath}/{PathHelper.LogsPath(projectId)}/{change.DocumentId}",
@@ -2151,7 +2151,7 @@ namespace LAYER.Accessors
                                 updatedBy = new
                                 {
                                     referenceValue =
-                                        $"projects/example-project/databases/(default)/documents/users/{userId}"
+                                        $"{Configuration.FirestoreRootPath}/users/{userId}"
                                 },
                             }
                         }
@@ -2213,7 +2213,7 @@ namespace LAYER.Accessors
                                 updatedBy = new
                                 {
                                     referenceValue =
-                                        $"projects/example-project/databases/(default)/documents/users/{userId}"
+                                        $"{Configuration.FirestoreRootPath}/users/{userId}"
                                 },
                             }
                         }
@@ -2266,11 +2266,11 @@ namespace LAYER.Accessors
                     {
                         fields = new
                         {
-                            unit = new
+                            unitName = new
                             {
                                 stringValue = unitType.Unit ?? string.Empty
                             },
-                            symbol = new
+                            unitSymbol = new
                             {
                                 stringValue = unitType.Symbol ?? string.Empty,
                             },
@@ -2316,7 +2316,7 @@ namespace LAYER.Accessors
             using (var client = new HttpClient())
             {
                 var query = StringUtility.FieldMaskQueryParameter(new[] { "connectedRevitModels", "elementCount", "location", "name"});
-                var url = new Uri("https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/projects/" +
+                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/projects/" +
                               projectId + "?" + query);
 
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
@@ -2436,7 +2436,7 @@ namespace LAYER.Accessors
                         },
                         createdBy = new
                         {
-                            referenceValue = "projects/example-project/databases/(default)/documents/users/" + userId
+                            referenceValue = Configuration.FirestoreRootPath + "/users/" + userId
                         },
                     },
                     name = $"{Configuration.FirestoreRootPath}/{PathHelper.CategoryParametersPath(projectId, categoryId)}/{writename}"
@@ -2460,7 +2460,7 @@ namespace LAYER.Accessors
             {
                 // Build Doc
                 string query = StringUtility.FieldMaskQueryParameter(new[] { "revitId" });
-                var url = "https://firestore.googleapis.com/v1/projects/example-project/databases/(default)/documents/" +
+                var url = Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" +
                                   PathHelper.CategoryParametersPath(projectId, categoryId) +
                                   "?" + 
                                   query +

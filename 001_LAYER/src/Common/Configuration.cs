@@ -22,7 +22,10 @@ namespace LAYER.Common
 
         public const string DockablePanelId = "{87A9D47F-BA0B-4A8C-8CA0-4B605958A5CC}";
 
-        public const string FirebaseApiBaseUrl = "https://firestore.googleapis.com/v1/";
+        // Set (host:port) when a local Firebase emulator stands in for the hosted services.
+        private static string FirestoreEmulatorHost { get { return Environment.GetEnvironmentVariable("FIRESTORE_EMULATOR_HOST"); } }
+
+        public static string FirebaseApiBaseUrl { get { return string.IsNullOrEmpty(FirestoreEmulatorHost) ? "https://firestore.googleapis.com/v1/" : "http://" + FirestoreEmulatorHost + "/v1/"; } }
 
         public static Color LayerPrimaryColor { get { return Color.FromArgb(87, 81, 227); } }
         public static Color LayerBgPrimaryColor { get { return Color.FromArgb(217, 216, 255); } }
@@ -39,7 +42,7 @@ namespace LAYER.Common
         /// <summary>
         /// Cloud Functions base URL built from the us-central1 region and FirebaseProjectId.
         /// </summary>
-        public static string FirestoreCloudFunctions { get { return "https://us-central1-" + FirebaseProjectId + ".cloudfunctions.net/"; } }
+        public static string FirestoreCloudFunctions { get { return string.IsNullOrEmpty(FirestoreEmulatorHost) ? "https://us-central1-" + FirebaseProjectId + ".cloudfunctions.net/" : "http://" + FirestoreEmulatorHost + "/" + FirebaseProjectId + "/us-central1/"; } }
 
         //Gets env variable named after the app
         public static string AppInstallPath { get { return Environment.GetEnvironmentVariable(AppName); } }

@@ -24,7 +24,7 @@ namespace LAYER.Common
         /// Split never returns an empty array, so this gives the whole string when c is absent; a
         /// null s throws.
         /// </summary>
-        public static string LastSplit(string s, char c)
+        public static string LastSplit(this string s, char c)
         {
             var values = s.Split(c);
             return 0 == values.Length ? null : values[values.Length - 1];

@@ -65,7 +65,7 @@ namespace LAYER.Managers
         /// <param name="categories"></param>
         /// <param name="projectId"></param>
         /// <returns></returns>
-        public async Task<SyncResponse> AttachCategoriesToProject(UserContext userContext, Autodesk.Revit.DB.Document document, string documentId, Category[] categories, string projectId)
+        public async Task<SyncResponse> AttachCategoriesToProject(UserContext userContext, Autodesk.Revit.DB.Document document, string documentId, Layer.Common.DataContracts.Category[] categories, string projectId)
         {
             // Specs whose display units are recorded on the connected model; each becomes one
             // UnitInfo entry, so the units array always has seven items.

@@ -487,6 +487,15 @@ namespace LAYER.RevitUI
             _settingsPullButton.LargeImage = Resources.settings_icon_32.BitmapToBitmapSource();
             _settingsPullButton.Image = Resources.settings_icon_16.BitmapToBitmapSource();
 
+            _syncAllButton = _settingsPullButton.AddPushButton(new PushButtonData("Sync All",
+                "Sync All",
+                _assemblyPath,
+                typeof(CmdSyncAll).FullName));
+
+            _syncAllButton.ToolTip = "Sync every attached element of this model with Layer";
+            _syncAllButton.LargeImage = Resources.settings_icon_32.BitmapToBitmapSource();
+            _syncAllButton.Image = Resources.settings_icon_16.BitmapToBitmapSource();
+
             _disconnectModelButton = _settingsPullButton.AddPushButton(new PushButtonData("Disconnect Model",
                 "Disconnect this Model",
                 _assemblyPath,
@@ -514,7 +523,7 @@ namespace LAYER.RevitUI
             _signinButton = _revitRibbonPanel.AddItem(new PushButtonData("SignIn",
                 "Sign-In",
                 _assemblyPath,
-                typeof(CmdSignOut).FullName)) as PushButton;
+                typeof(CmdSignIn).FullName)) as PushButton;
 
             _signinButton.ToolTip = "Sign into your Layer Account";
             _signinButton.LargeImage = Resources.sign_in_icon_32.BitmapToBitmapSource();

@@ -6,6 +6,8 @@ using LAYER.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Element = Autodesk.Revit.DB.Element;
+using Room = Autodesk.Revit.DB.Architecture.Room;
 
 namespace LAYER.Service
 {

@@ -360,18 +360,17 @@ namespace LAYER.Engines
             Filter[] designOptions = model?.DesignOptions ?? [];
             if (designOptions.Any(a => !a.Checked))
             {
-                // An element with no design option is blocked when entry "0" is checked.
+                // An element with no design option passes only when the "Main Model" entry "0"
+                // is checked.
                 if (element.DesignOptionId == null)
                 {
-                    if (designOptions.FirstOrDefault(d => d.Id == "0")?.Checked ?? false)
+                    if (!(designOptions.FirstOrDefault(d => d.Id == "0")?.Checked ?? false))
                     {
                         cancover = true;
                     }
                 }
-
-                // A null DesignOptionId matches only an entry whose Id is null, so it is usually
-                // blocked here as well.
-                if (!(designOptions.FirstOrDefault(f => f.Id == element.DesignOptionId)?.Checked ?? false))
+                // Any other element passes only when its design option is listed and checked.
+                else if (!(designOptions.FirstOrDefault(f => f.Id == element.DesignOptionId)?.Checked ?? false))
                 {
                     cancover = true;
                 }

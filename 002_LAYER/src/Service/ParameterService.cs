@@ -4,6 +4,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Layer.Common.DataContracts;
 using System.Windows.Forms;
+using Element = Autodesk.Revit.DB.Element;
 
 namespace LAYER.Service
 {

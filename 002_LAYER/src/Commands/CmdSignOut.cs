@@ -1,0 +1,16 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace LAYER
+{
+    [Transaction(TransactionMode.Manual)]
+    public class CmdSignOut : IExternalCommand
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            App.Instance.SignOutUser();
+            return Result.Succeeded;
+        }
+    }
+}

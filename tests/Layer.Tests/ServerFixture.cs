@@ -1,0 +1,89 @@
+using System.Net;
+using System.Net.Sockets;
+using Autodesk.Revit.DB;
+using LAYER.Common.DI;
+using LAYER.Contracts;
+using Layer.Common.DataContracts;
+using Unity;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Layer.Tests
+{
+    /// <summary>
+    /// Starts the local Layer server from its seed on a free loopback port, points the add-in at it
+    /// through the emulator variables, and resolves the add-in's classes as App does.
+    /// </summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        public const string Email = "user@example.com";
+        public const string Password = "secret123";
+        public const string ProjectId = "p1";
+        public const string SampleModelId = "5f0c2d9e-8a41-4b73-b6e2-3c9d7a1e4f80";
+
+        public ServerFixture()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            Server = new LayerServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
+            Server.Start(Port);
+            foreach (var name in new[] { "FIRESTORE_EMULATOR_HOST", "FIREBASE_AUTH_EMULATOR_HOST", "FIREBASE_STORAGE_EMULATOR_HOST" })
+            {
+                Environment.SetEnvironmentVariable(name, $"127.0.0.1:{Port}");
+            }
+
+            Container = Bootstrapper.Bootrap(null);
+        }
+
+        public int Port { get; }
+
+        public LayerServer.Server Server { get; }
+
+        public IUnityContainer Container { get; }
+
+        public IProjectManager ProjectManager => Container.Resolve<IProjectManager>();
+
+        public IModelAccessor ModelAccessor => Container.Resolve<IModelAccessor>();
+
+        public IUserManager UserManager => Container.Resolve<IUserManager>();
+
+        public UserContext SignIn() => UserManager.SignInUser(new UserContext(), Email, Password).Result;
+
+        /// <summary>
+        /// Reads a document straight from the server, as Firestore REST JSON.
+        /// </summary>
+        public Newtonsoft.Json.Linq.JObject GetDocument(UserContext user, string path)
+        {
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + user.Token);
+                var body = client.GetStringAsync($"http://127.0.0.1:{Port}/v1/{LAYER.Common.Configuration.FirestoreRootPath}/{path}").Result;
+                return Newtonsoft.Json.Linq.JObject.Parse(body);
+            }
+        }
+
+        /// <summary>
+        /// Opens a fresh copy of a sample model through the Revit stand-in.
+        /// </summary>
+        public static Document OpenModel(string name = "Sample.rvt")
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "layer-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            foreach (var file in new[] { "Sample.rvt", "Link.rvt" })
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file));
+            }
+
+            return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(Path.Combine(folder, name));
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+        }
+    }
+}
