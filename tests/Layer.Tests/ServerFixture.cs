@@ -29,7 +29,7 @@ namespace Layer.Tests
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
-            Server = new LayerServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
+            Server = new LayerServer.Server(Path.Combine(Folder, "seed.json"));
             Server.Start(Port);
             foreach (var name in new[] { "FIRESTORE_EMULATOR_HOST", "FIREBASE_AUTH_EMULATOR_HOST", "FIREBASE_STORAGE_EMULATOR_HOST" })
             {
@@ -38,6 +38,11 @@ namespace Layer.Tests
 
             Container = Bootstrapper.Bootrap(null);
         }
+
+        /// <summary>
+        /// The test assembly's folder, where the seed and the sample models are copied.
+        /// </summary>
+        public static string Folder => Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location);
 
         public int Port { get; }
 
@@ -75,10 +80,26 @@ namespace Layer.Tests
             Directory.CreateDirectory(folder);
             foreach (var file in new[] { "Sample.rvt", "Link.rvt" })
             {
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file));
+                File.Copy(Path.Combine(Folder, file), Path.Combine(folder, file));
             }
 
             return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(Path.Combine(folder, name));
+        }
+
+        /// <summary>
+        /// Opens a fresh copy of the sample model with parameter entries added to one element.
+        /// </summary>
+        public static Document OpenModelWithParameters(long elementId, params object[] parameters)
+        {
+            var path = OpenModel().PathName;
+            var model = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path));
+            var entries = (Newtonsoft.Json.Linq.JArray)model["elements"].First(e => (long)e["id"] == elementId)["parameters"];
+            foreach (var parameter in parameters)
+            {
+                entries.Add(Newtonsoft.Json.Linq.JObject.FromObject(parameter));
+            }
+            File.WriteAllText(path, model.ToString());
+            return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path);
         }
 
         public void Dispose()

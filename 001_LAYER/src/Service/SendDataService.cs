@@ -268,10 +268,11 @@ namespace LAYER.Service
                                 continue;
                             }
 
-                            // Instance parameters are merged into the list that already holds the
-                            // type parameters, so each instance record carries both sets;
+                            // Instance parameters are merged into a fresh copy of the type
+                            // parameters, so each instance record carries both sets;
                             // AddUniqueParameters skips any parameter object already present in
                             // the list.
+                            typeAndInstanceParameters = new List<Parameter>(typeParameters);
                             AddUniqueParameters(ref typeAndInstanceParameters, element.GetOrderedParameters().ToList());
 
                             Dictionary<string, Dictionary<string, string>> paramInstance = AggregateParameters(true, elementType.Name, typeAndInstanceParameters);
