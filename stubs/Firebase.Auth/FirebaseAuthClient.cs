@@ -71,8 +71,7 @@ namespace Firebase.Auth
             var info = new UserInfo
             {
                 Uid = (string)answer["localId"],
-                DisplayName = (string)answer["displayName"],
-                Email = (string)answer["email"]
+                DisplayName = (string)answer["displayName"]
             };
             var credential = new FirebaseCredential
             {

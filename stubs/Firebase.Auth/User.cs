@@ -59,8 +59,6 @@ namespace Firebase.Auth
         public string Uid { get; set; }
 
         public string DisplayName { get; set; }
-
-        public string Email { get; set; }
     }
 
     public class FirebaseCredential

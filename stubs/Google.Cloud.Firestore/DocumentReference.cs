@@ -64,7 +64,7 @@ namespace Google.Cloud.Firestore
                             if (lastUpdateTime == null || updateTime != lastUpdateTime)
                             {
                                 lastUpdateTime = updateTime ?? string.Empty;
-                                callback(new DocumentSnapshot(Path, document));
+                                callback(new DocumentSnapshot(document));
                             }
                         }
 

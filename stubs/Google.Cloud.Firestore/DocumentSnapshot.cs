@@ -11,25 +11,9 @@ namespace Google.Cloud.Firestore
     {
         private readonly Dictionary<string, object> _fields;
 
-        internal DocumentSnapshot(string path, JObject document)
+        internal DocumentSnapshot(JObject document)
         {
-            Id = path.Split('/').Last();
-            Exists = document != null;
             _fields = ToMap(document?["fields"] as JObject);
-        }
-
-        public bool Exists { get; }
-
-        public string Id { get; }
-
-        public Dictionary<string, object> ToDictionary()
-        {
-            return new Dictionary<string, object>(_fields);
-        }
-
-        public bool ContainsField(string path)
-        {
-            return TryFind(path, out _);
         }
 
         public bool TryGetValue<T>(string path, out T value)
@@ -41,15 +25,6 @@ namespace Google.Cloud.Firestore
             }
             value = Convert<T>(found);
             return true;
-        }
-
-        public T GetValue<T>(string path)
-        {
-            if (!TryFind(path, out var found))
-            {
-                throw new InvalidOperationException("Field " + path + " is not present in the document.");
-            }
-            return Convert<T>(found);
         }
 
         /// <summary>

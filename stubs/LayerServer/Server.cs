@@ -42,9 +42,9 @@ namespace LayerServer
         }
 
         /// <summary>
-        /// Lifetime of the id tokens issued from now on.
+        /// Lifetime of the id tokens the server issues, in seconds.
         /// </summary>
-        public int TokenLifetimeSeconds { get; set; } = 3600;
+        private const int TokenLifetimeSeconds = 3600;
 
         public void Start(int port)
         {
