@@ -706,6 +706,8 @@ namespace LAYER
 
         public void OnLoginSuccess()
         {
+            EnableCommands();
+            StartTokenTimer();
             StartLiveLink();
             StartUserListener();
             LaunchProjectRibbon(_current_active_doc);

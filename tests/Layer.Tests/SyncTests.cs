@@ -44,6 +44,11 @@ namespace Layer.Tests
             Assert.Equal((copy.ToString(), ModelId), ((string)created["revitId"]["stringValue"], (string)created["modelRevitId"]["stringValue"]));
             Assert.NotNull(Fields(user, $"projects/p1/elements/202-{ModelId}")["deletedAt"]);
             Assert.Null(Fields(user, $"projects/p1/elements/201-{ModelId}")["deletedAt"]);
+
+            // A Delete as SyncUtility.DoSync builds it from the server's element: category set, no parameters.
+            var delete = new SyncElement { CategoryId = Walls, RevitId = "203", ModelRevitId = ModelId, SyncType = SyncType.Delete };
+            Assert.Equal(ResponseCodeType.Success, _server.ProjectManager.SyncElements(user, new SyncRequest { Elements = new[] { delete } }).Result.ResponseCode);
+            Assert.NotNull(Fields(user, $"projects/p1/elements/203-{ModelId}")["deletedAt"]);
         }
 
         [Fact]

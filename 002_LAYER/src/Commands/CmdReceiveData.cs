@@ -90,10 +90,7 @@ namespace LAYER
                     foreach (var change in row.Changes.Where(c => c.Checked))
                     {
                         var parameter = ParameterService.LookupParameter(change, rowElements[row]);
-                        if (parameter != null)
-                        {
-                            ParameterService.SetParamaterValue(change, parameter);
-                        }
+                        change.Checked = parameter != null && ParameterService.SetParamaterValue(change, parameter);
                     }
                 }
                 transaction.Commit();

@@ -132,7 +132,7 @@ namespace LAYER.Engines
                                 existingParams = [];
                             }
 
-                            foreach (var param in element.Parameters)
+                            foreach (var param in element.Parameters ?? [])
                             {
                                 if (!category.Parameters.Any(x => x.Id == param.Id) 
                                     && !existingParams.Any(x=> x.Id == param.Id))
