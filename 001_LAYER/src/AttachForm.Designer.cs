@@ -35,7 +35,8 @@ namespace LAYER {
             this.lblElementsToSync = new System.Windows.Forms.Label();
             this.syncPanel = new System.Windows.Forms.Panel();
             this.categoriesHelp = new System.Windows.Forms.Label();
-            this.categoriesToolTip = new System.Windows.Forms.ToolTip();
+            this.components = new System.ComponentModel.Container();
+            this.categoriesToolTip = new System.Windows.Forms.ToolTip(this.components);
             this.addProjectLink = new System.Windows.Forms.LinkLabel();
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
             this.syncPanel.SuspendLayout();

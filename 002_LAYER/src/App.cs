@@ -40,6 +40,10 @@ namespace LAYER
         /// </summary>
         private const long TOKEN_CHECK_INTERVAL = 10000L;
         private static SemaphoreSlim semaphoreSlim = new SemaphoreSlim(1, 1);
+        /// <summary>
+        /// Revit creates the add-in on its UI thread; the ribbon and the panel are changed there.
+        /// </summary>
+        private readonly SynchronizationContext _uiContext = SynchronizationContext.Current ?? new SynchronizationContext();
 
         public AppConfig AppConfig { get; private set; }
         private bool pauseDocumentChange = false;
@@ -280,7 +284,8 @@ namespace LAYER
         /// <summary>
         /// Callers may run on the timer thread, the network event or startup, so the semaphore
         /// allows one refresh at a time. StopTimer runs first so no further tick starts another
-        /// refresh while this one waits on the server.
+        /// refresh while this one waits on the server. A refresh that throws signs the user out on
+        /// the UI thread.
         /// </summary>
         public async Task<bool> RefreshToken()
         {
@@ -306,7 +311,7 @@ namespace LAYER
                 Logger.Log("RefreshUserToken threw an exception", TraceEventType.Error, e);
                 Logger.IntercomLog("RefreshUserToken threw an exception", _documentId, IntercomEvent.Exception, e);
 
-                SignOutUser();
+                _uiContext.Post(o => SignOutUser(), null);
             }
             finally
             {
@@ -380,7 +385,7 @@ namespace LAYER
                             Element = syncElement,
                             Timestamp = DateTime.Now
                         };
-                        _queue.Add(item);
+                        _queue?.Add(item);
                         // The element's type is queued as well, always with SyncType.Add even when
                         // the instance itself was modified. Repeated edits therefore queue the
                         // same type many times.
@@ -395,7 +400,7 @@ namespace LAYER
                                 Element = typeSyncElement,
                                 Timestamp = DateTime.Now
                             };
-                            _queue.Add(typeItem);
+                            _queue?.Add(typeItem);
                         }
                     }
                 }
@@ -495,8 +500,8 @@ namespace LAYER
         }
 
         /// <summary>
-        /// Unsaved documents open the Save As dialog. Returns true only when the document ends up
-        /// with a path on disk, so a cancelled Save As returns false.
+        /// Unsaved documents open the Save As dialog. Returns true only when the save does not fail
+        /// and the document ends up with a path on disk, so a cancelled Save As returns false.
         /// </summary>
         public bool SaveCurrentDoc()
         {
@@ -516,6 +521,7 @@ namespace LAYER
                 catch (Exception e)
                 {
                     Console.Write(e);
+                    return false;
                 }
 
                 return !string.IsNullOrWhiteSpace(_current_active_doc.PathName);
@@ -565,9 +571,9 @@ namespace LAYER
 
             int elementId = 0;
 
-            if (userDocument?.ElementExternalId != null)
+            if (userDocument?.ElementExternalId != null || int.TryParse(userDocument?.RevitId, out elementId))
             {
-                var element = _uiApp.ActiveUIDocument.Document.GetElement(userDocument?.ElementExternalId);
+                var element = userDocument?.ElementExternalId == null ? null : _uiApp.ActiveUIDocument.Document.GetElement(userDocument?.ElementExternalId);
                 if (element == null)
                 {
                     if (int.TryParse(userDocument?.RevitId, out elementId))
@@ -575,6 +581,12 @@ namespace LAYER
                         var elemId = new Autodesk.Revit.DB.ElementId(elementId);
                         element = _uiApp.ActiveUIDocument.Document.GetElement(elemId);
                     }
+                }
+
+                if (element == null)
+                {
+                    Logger.Log("Element not found in the active document", TraceEventType.Verbose);
+                    return;
                 }
 
                 var elementIdToSelect = _uiApp?.ActiveUIDocument?.Selection?.GetElementIds()?.FirstOrDefault(f => f.Value == element.Id.Value);
@@ -595,12 +607,15 @@ namespace LAYER
                         _liveLink.Pause = true;
                         _uiApp?.ActiveUIDocument?.Selection.SetElementIds(elements);
                         NavigateToElementOwnerView(userDocument, element.Id);
-                        _liveLink.Pause = false;
                     }
                     catch (Exception ex)
                     {
                         Logger.Log(ex.Message, TraceEventType.Verbose);
                         Logger.IntercomLog(ex.Message, _documentId, IntercomEvent.Exception, null);
+                    }
+                    finally
+                    {
+                        _liveLink.Pause = false;
                     }
                 }
             }
@@ -631,7 +646,7 @@ namespace LAYER
             var regularImage = isTracked ? Properties.Resources.stop_live_link_icon_16 : Properties.Resources.stop_live_link_icon_16;
             try
             {
-                this._tab.liveLinkButton.Image = largeImage.BitmapToBitmapSource();
+                this._tab.liveLinkButton.Image = regularImage.BitmapToBitmapSource();
                 this._tab.liveLinkButton.LargeImage = largeImage.BitmapToBitmapSource();
             }
             catch (Exception e)
@@ -642,9 +657,9 @@ namespace LAYER
         }
 
         /// <summary>
-        /// Called when the listener connection drops. It reconnects only when the drop was caused
-        /// by an expired token that refreshes successfully; any other cause is left to the network
-        /// watcher.
+        /// Called when the listener connection drops. It reconnects, and starts the token timer
+        /// again, only when the drop was caused by an expired token that refreshes successfully; any
+        /// other cause is left to the network watcher.
         /// </summary>
         public void ConnectionClosed()
         {
@@ -654,6 +669,7 @@ namespace LAYER
                 {
                     return;
                 }
+                StartTokenTimer();
                 Logger.Log("Connection lost due to expired token, restarting user listener", TraceEventType.Verbose);
 
                 _userListener.StartListening();
@@ -696,7 +712,7 @@ namespace LAYER
 
         public void ShowSignInForm(Document document)
         {
-            var sign = new SignIn();
+            using var sign = new SignIn();
 
             if (sign.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -716,7 +732,7 @@ namespace LAYER
         public void ShowAttachForm(Document document)
         {
             var fileReference = GetActiveDocumentId(document);
-            var attach = new AttachForm(document, fileReference);
+            using var attach = new AttachForm(document, fileReference);
 
             if (attach.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -782,8 +798,8 @@ namespace LAYER
         }
 
         /// <summary>
-        /// On reconnect, a signed-in user gets a token refresh if it expired, and the listener
-        /// restarts only when the token is valid.
+        /// On reconnect, a signed-in user gets a token refresh if it expired, which starts the token
+        /// timer again, and a started listener restarts only when the token is valid.
         /// </summary>
         private async void NetworkWatcher_OnNetworkAvailabilityChanged(object sender, NetworkWatcherEventArgs e)
         {
@@ -798,11 +814,15 @@ namespace LAYER
                     if (UserContext.HasTokenExpired())
                     {
                         signedIn = await RefreshToken();
+                        if (signedIn)
+                        {
+                            StartTokenTimer();
+                        }
                     }
 
                     if (signedIn)
                     {
-                        _userListener.StartListening();
+                        _userListener?.StartListening();
                     }
                 }
             }
@@ -851,6 +871,7 @@ namespace LAYER
         /// </summary>
         private void StartUserListener()
         {
+            _userListener?.Dispose();
             _userListener = new UserListener(SynchronizationContext.Current);
             _userListener.UserDocumentChangedListener = this;
             _userListener.StartListening();

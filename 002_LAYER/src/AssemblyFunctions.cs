@@ -62,13 +62,13 @@ namespace LAYER
 
             // Floor details are added only when the room has a level. The same check guards the
             // copy into the record below.
-            if (room.Level.Id != null)
+            if (room.Level?.Id != null)
                 floor.Add("floorName", room.Level.Name);
 
-            if (room.Level.Id != null)
+            if (room.Level?.Id != null)
                 floor.Add("floorId", room.Level.UniqueId.ToString());
 
-            if (room.Level.Id != null)
+            if (room.Level?.Id != null)
                 foreach (KeyValuePair<string, string> entry in floor)
                 {
                     _room.Floor.Add(entry.Key, entry.Value);
@@ -260,7 +260,9 @@ namespace LAYER
                             k = k.Replace("/", "");
 
                         }
-                        d.Add(k, v);
+                        // A cleaned key can equal an earlier one; the earlier value is kept.
+                        if (!d.ContainsKey(k))
+                            d.Add(k, v);
                     }
                     
                 }
@@ -275,8 +277,8 @@ namespace LAYER
                     foreach (Parameter p in e.Document.GetElement(typeId).GetOrderedParameters())
                     {
                         // The "Type " prefix keeps type parameters apart from instance parameters
-                        // with the same name. These keys are not cleaned of special characters.
-                        k = "Type " + p.Definition.Name;
+                        // with the same name. These keys are cleaned of the same characters.
+                        k = "Type " + p.Definition.Name.Replace("$", "").Replace(".", "").Replace("[", "").Replace("]", "").Replace("#", "").Replace("/", "");
                         if (!d.ContainsKey(k))
                         {
                             if (StorageType.String == p.StorageType)

@@ -1,5 +1,7 @@
 using System.Collections.Concurrent;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using LAYER;
 using LAYER.DataContracts;
 using Xunit;
 
@@ -27,6 +29,37 @@ namespace Layer.Tests
 
             Assert.Equal((ServerFixture.ProjectId, "200", wall.UniqueId), (document.ProjectId, document.RevitId, document.ElementExternalId));
             Assert.Equal((ServerFixture.SampleModelId, "revit"), (document.ModelRevitId, document.App));
+        }
+
+        [Fact]
+        public void ElementAskedForByTheWebAppIsSelectedByExternalIdOrRevitIdAndLiveLinkResumes()
+        {
+            var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+            var document = uiApp.OpenAndActivateDocument(ServerFixture.OpenModel().PathName).Document;
+            var liveLink = new LiveLink(uiApp);
+            var app = _server.NewApp(("_uiApp", uiApp), ("_liveLink", liveLink));
+            app.ModelRevitId = ServerFixture.SampleModelId;
+            ElementId[] Selected() => uiApp.ActiveUIDocument.Selection.GetElementIds().ToArray();
+            try
+            {
+                app.SelectElement(new UserDocument { ModelRevitId = app.ModelRevitId, ElementExternalId = document.GetElement(new ElementId(200)).UniqueId });
+                Assert.Equal(new[] { 200L }, Selected().Select(id => id.Value));
+                // Without an external id the RevitId is used.
+                app.SelectElement(new UserDocument { ModelRevitId = app.ModelRevitId, RevitId = "201" });
+                Assert.Equal(new[] { 201L }, Selected().Select(id => id.Value));
+                // An element the model does not have changes nothing.
+                app.SelectElement(new UserDocument { ModelRevitId = app.ModelRevitId, ElementExternalId = "unknown", RevitId = "999" });
+                Assert.Equal(new[] { 201L }, Selected().Select(id => id.Value));
+
+                // A selection that fails still ends the pause.
+                uiApp.SelectionChanged += (s, e) => throw new InvalidOperationException("Selection refused");
+                app.SelectElement(new UserDocument { ModelRevitId = app.ModelRevitId, RevitId = "202" });
+                Assert.False(liveLink.Pause);
+            }
+            finally
+            {
+                ServerFixture.ClearApp();
+            }
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http;
+using LAYER;
 using LAYER.Accessors;
 using LAYER.DataContracts.Revit;
 using LAYER.Service;
@@ -40,6 +41,26 @@ namespace Layer.Tests
             Assert.Equal(new[] { 401 }, existing.Keys.Where(id => id > 400 && id < 500));
             Assert.Equal(new[] { 402, 403 }, built.Keys.Where(id => id > 400 && id < 500));
             Assert.Equal("Sample Project", (string)built[1]["Identity Data"]["Project Name"]);
+            // A model without rooms, fascias or topography is exported as well.
+            Assert.Equal(2, new SendDataService(ServerFixture.OpenModel("Link.rvt")).SendModelProperties(null).Count);
+        }
+
+        [Fact]
+        public void RoomWithoutLevelIsAssembledAndNamesThatCleanAlikeKeepTheFirstValue()
+        {
+            var path = ServerFixture.OpenModel().PathName;
+            var model = JObject.Parse(File.ReadAllText(path));
+            var entry = (JObject)model["elements"].First(e => (long)e["id"] == 401);
+            entry.Remove("level");
+            ((JArray)entry["parameters"]).Add(JObject.FromObject(new { id = 900001, name = "WidthHeight", storage = "String", group = "PG_DATA", value = "first" }));
+            ((JArray)entry["parameters"]).Add(JObject.FromObject(new { id = 900002, name = "Width/Height", storage = "String", group = "PG_DATA", value = "second" }));
+            File.WriteAllText(path, model.ToString());
+            var room = (Autodesk.Revit.DB.Architecture.Room)new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path).GetElement(new Autodesk.Revit.DB.ElementId(401));
+
+            var record = AssemblyFunctions.RoomAssemble(room);
+
+            Assert.Empty(record.Floor);
+            Assert.Equal(("Store", "first"), (record.Name, record.Param["WidthHeight"]));
         }
 
         [Fact]

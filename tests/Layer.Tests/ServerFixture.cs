@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using Autodesk.Revit.DB;
+using LAYER;
 using LAYER.Common.DI;
 using LAYER.Contracts;
 using Layer.Common.DataContracts;
@@ -100,6 +102,27 @@ namespace Layer.Tests
             }
             File.WriteAllText(path, model.ToString());
             return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path);
+        }
+
+        /// <summary>
+        /// The add-in's App as Revit holds it after startup, less the ribbon (WPF): Instance, with
+        /// these classes and the private fields named; ClearApp takes it away again.
+        /// </summary>
+        public App NewApp(params (string Field, object Value)[] fields)
+        {
+            var app = new App { Container = Container };
+            foreach (var (field, value) in fields)
+            {
+                typeof(App).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, value);
+            }
+            typeof(App).GetField("_app", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, app);
+            return app;
+        }
+
+        public static void ClearApp()
+        {
+            typeof(App).GetField("_app", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            App.UserContext = null;
         }
 
         public void Dispose()

@@ -1,6 +1,8 @@
 using System.Collections.Concurrent;
 using System.Net.Http;
+using System.Reflection;
 using System.Windows.Forms;
+using LAYER;
 using LAYER.Common;
 using LAYER.DataContracts;
 using Layer.Common.DataContracts;
@@ -65,6 +67,52 @@ namespace Layer.Tests
         }
 
         [Fact]
+        public void TokenRefreshedWhenTheListenerDropsStartsTheTokenTimerAgain()
+        {
+            var user = _server.SignIn();
+            user.CreatedAt = DateTime.Now.AddSeconds(-user.ExpiresIn.Value - 1);
+            App.UserContext = user;
+            var listener = new UserListener(new SynchronizationContext());
+            var app = _server.NewApp(("_userListener", listener));
+            try
+            {
+                app.ConnectionClosed();
+
+                Assert.NotEqual(user.Token, App.UserContext.Token);
+                Assert.True(((System.Timers.Timer)typeof(App).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app))?.Enabled);
+            }
+            finally
+            {
+                listener.StopListening();
+                typeof(App).GetMethod("StopTimer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, null);
+                ServerFixture.ClearApp();
+            }
+        }
+
+        [Fact]
+        public void RefreshThatCannotReachTheServerLeavesTheSignOutToTheUIThread()
+        {
+            var context = new PostCounter();
+            var app = _server.NewApp(("_uiContext", context));
+            App.UserContext = _server.SignIn();
+            var host = Environment.GetEnvironmentVariable("FIREBASE_AUTH_EMULATOR_HOST");
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            Environment.SetEnvironmentVariable("FIREBASE_AUTH_EMULATOR_HOST", closed.LocalEndpoint.ToString());
+            try
+            {
+                Assert.False(app.RefreshToken().Result);
+                Assert.Equal(1, context.Posts);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("FIREBASE_AUTH_EMULATOR_HOST", host);
+                ServerFixture.ClearApp();
+            }
+        }
+
+        [Fact]
         public void SignOutSavesAnEmptyContext()
         {
             var user = _server.UserManager.SignOutUser(_server.SignIn());
@@ -116,6 +164,13 @@ namespace Layer.Tests
                 Assert.Equal("Password is required.", message.Text);
                 Assert.Equal(DialogResult.None, form.DialogResult);
             }
+        }
+
+        private sealed class PostCounter : SynchronizationContext
+        {
+            public int Posts;
+
+            public override void Post(SendOrPostCallback callback, object state) => Posts++;
         }
 
         /// <summary>

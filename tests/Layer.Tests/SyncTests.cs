@@ -85,6 +85,43 @@ namespace Layer.Tests
         }
 
         [Fact]
+        public void MappingSavedAgainIsKeptAndARefusedTokenIsReported()
+        {
+            var user = _server.SignIn();
+            var mapping = new[] { new ElementMapping { ElementId = "layer-999", RevitId = "999", ModelRevitId = ModelId } };
+
+            Assert.Equal(ResponseCodeType.Success, _server.ModelAccessor.SaveElementMappings(user, ServerFixture.ProjectId, mapping).Result.ResponseCode);
+            Assert.Equal(ResponseCodeType.Success, _server.ModelAccessor.SaveElementMappings(user, ServerFixture.ProjectId, mapping).Result.ResponseCode);
+
+            Assert.Single(_server.ModelAccessor.GetProjectElementMappings(user, ServerFixture.ProjectId).Result.Mappings, m => m.RevitId == "999" && m.ElementId == "layer-999");
+            Assert.Equal(ResponseCodeType.Unauthorized, _server.ModelAccessor.SaveElementMappings(new UserContext { Token = "not-a-token" }, ServerFixture.ProjectId, mapping).Result.ResponseCode);
+        }
+
+        [Fact]
+        public void ElementAddedBeforeTheQueueExistsLeavesTheChangeEventWhole()
+        {
+            var doc = ServerFixture.OpenModel();
+            var app = _server.NewApp();
+            app.ModelRevitId = ModelId;
+            var handler = (EventHandler<DocumentChangedEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<DocumentChangedEventArgs>), app, "ControlledApplication_DocumentChanged");
+            doc.Application.DocumentChanged += handler;
+            try
+            {
+                using (var transaction = new Transaction(doc, "Copy"))
+                {
+                    transaction.Start();
+                    ElementTransformUtils.CopyElement(doc, new ElementId(201), new XYZ(10, 0, 0));
+                    Assert.Equal(TransactionStatus.Committed, transaction.Commit());
+                }
+            }
+            finally
+            {
+                doc.Application.DocumentChanged -= handler;
+                ServerFixture.ClearApp();
+            }
+        }
+
+        [Fact]
         public void QueuedItemsAreInANewQueueUntilCleared()
         {
             var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Layer", "queue.json");

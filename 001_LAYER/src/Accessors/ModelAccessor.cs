@@ -97,9 +97,10 @@ namespace LAYER.Accessors
         /// in one batch. The batch holds three kinds of category: ones on both sides, which get
         /// this model's entry replaced or appended; ones only in the model, which are added; and
         /// server categories that no longer exist in the model, which get this model's entry
-        /// stripped. Nothing is written if the first category list request does not return 200.
+        /// stripped. Nothing is written if the first category list request does not return 200;
+        /// that status, or the worst status of the commits, is returned.
         /// </summary>
-        public async Task SaveCategories(UserContext userContext, string projectPath,
+        public async Task<ResponseCodeType> SaveCategories(UserContext userContext, string projectPath,
             Category[] modelCategories, string modelRevitId)
         {
             string url = Configuration.FirestoreRootPath + "/";
@@ -179,8 +180,8 @@ namespace LAYER.Accessors
 
                     // Server categories that are missing from the model and that either have no
                     // Models list or still list this model. Those that still list the model are
-                    // rewritten with its entry removed. For the ones with no Models list, Models
-                    // stays null.
+                    // rewritten with its entry removed. The ones with no Models list are written
+                    // with an empty one.
                     var existingUpdatedCategories =
                         projectCategories.Where(a => (a.Models == null || a.Models.Any(y => y.Id == modelRevitId)) && !modelCategories.Any(b => b.RevitId == a.RevitId)).Select(x =>
                         {
@@ -190,7 +191,7 @@ namespace LAYER.Accessors
                                 Name = x.Name,
                                 RevitId = x.RevitId
                             };
-                            c.Models = x.Models?.Where(y => y.Id != modelRevitId).ToArray();
+                            c.Models = x.Models?.Where(y => y.Id != modelRevitId).ToArray() ?? new CategoryModel[0];
                             c.Parameters = x.Parameters;
                             return c;
                         }).ToArray();
@@ -244,11 +245,22 @@ namespace LAYER.Accessors
                         }
                     }
 
-                    // The batch responses are not checked here, so a failed or unauthorized commit
-                    // goes unreported to the caller.
                     var res = await this.BatchWrite(userContext, writes.ToArray()); 
-                
+                    var resultCode = ResponseCodeType.Success;
+                    if (res.Any(a => a.ResponseCode == ResponseCodeType.Unauthorized))
+                    {
+                        resultCode = ResponseCodeType.Unauthorized;
+                    }
+
+                    if (res.Any(a => a.ResponseCode == ResponseCodeType.Failed))
+                    {
+                        resultCode = ResponseCodeType.Failed;
+                    }
+
+                    return resultCode;
                 }
+
+                return this.HandleHttpResponseMessage(parentResponse);
                     }
         }
 
@@ -319,8 +331,7 @@ namespace LAYER.Accessors
             Logger.Log($"GetRelatedProjects called to get related projects", TraceEventType.Verbose);
             using (var client = new HttpClient())
             {
-                // The file name is not URL-escaped. Spaces, '&' or '#' in it change the request.
-                var projectIdLookupUrl = new Uri(Configuration.FirestoreCloudFunctions + "revitIdLookup?uid=" + userContext.LocalId + "&filename=" + fileName + "&version=2");
+                var projectIdLookupUrl = new Uri(Configuration.FirestoreCloudFunctions + "revitIdLookup?uid=" + userContext.LocalId + "&filename=" + Uri.EscapeDataString(fileName) + "&version=2");
                 Logger.Log($"GetRelatedProjects calling revitIdLookup function", TraceEventType.Verbose);
                 var res = await client.GetAsync(projectIdLookupUrl).ConfigureAwait(false);
 
@@ -513,41 +524,51 @@ namespace LAYER.Accessors
         }
 
         /// <summary>
-        /// Reads the project's element mappings. Only the first page is read, because nextPageToken
-        /// is ignored. When the call fails, Mappings is null.
+        /// Reads the project's element mappings, following nextPageToken through every page. When
+        /// a call fails, Mappings is null.
         /// </summary>
         public async Task<ElementMappingsResponse> GetProjectElementMappings(UserContext userContext, string projectId)
         {
             var resultCode = ResponseCodeType.Success;
             using (var client = new HttpClient())
             {
-                var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + 
-                                  PathHelper.ProjectsPath() + "/" +
-                                  projectId + 
-                                  "/mappings");
+                var mappings = new List<ElementMapping>();
+                string pageToken = null;
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
-                var response =  await client.GetAsync(url).ContinueWithLogging(url);
-                // The body is read before the status is checked, so that error responses also get
-                // consumed.
-                var content = await response.Content.ReadAsStringAsync();
-                resultCode = this.HandleHttpResponseMessage(response);
+                do
+                {
+                    var url = new Uri(Configuration.FirebaseApiBaseUrl + Configuration.FirestoreRootPath + "/" + 
+                                      PathHelper.ProjectsPath() + "/" +
+                                      projectId + 
+                                      "/mappings" +
+                                      (string.IsNullOrEmpty(pageToken) ? string.Empty : "?pageToken=" + pageToken));
+                    var response =  await client.GetAsync(url).ContinueWithLogging(url);
+                    // The body is read before the status is checked, so that error responses also get
+                    // consumed.
+                    var content = await response.Content.ReadAsStringAsync();
+                    resultCode = this.HandleHttpResponseMessage(response);
+                    if (resultCode == ResponseCodeType.Success)
+                    {
+                        var doc = JToken.Parse(content);
+                        if (doc["documents"] != null)
+                        {
+                            foreach (var document in doc["documents"])
+                            {
+                                mappings.Add(new ElementMapping()
+                                {
+                                    ElementId = document.GetFieldValue<string>("elementId"),
+                                    RevitId = document.GetFieldValue<string>("revitId"),
+                                    ModelRevitId = document.GetFieldValue<string>("modelRevitId")
+                                });
+                            }
+                        }
+
+                        pageToken = (string)doc["nextPageToken"];
+                    }
+                } while (resultCode == ResponseCodeType.Success && !string.IsNullOrEmpty(pageToken));
+
                 if (resultCode == ResponseCodeType.Success)
                 {
-                    var mappings = new List<ElementMapping>();
-                    var doc = JToken.Parse(content);
-                    if (doc["documents"] != null)
-                    {
-                        foreach (var document in doc["documents"])
-                        {
-                            mappings.Add(new ElementMapping()
-                            {
-                                ElementId = document.GetFieldValue<string>("elementId"),
-                                RevitId = document.GetFieldValue<string>("revitId"),
-                                ModelRevitId = document.GetFieldValue<string>("modelRevitId")
-                            });
-                        }
-                    }
-
                     return new ElementMappingsResponse()
                     {
                         ResponseCode = ResponseCodeType.Success,
@@ -820,25 +841,33 @@ namespace LAYER.Accessors
                                   "?updateMask.fieldPaths=revitLocation");
 
                 object body = null;
-                // With no elementId the body has no revitLocation field at all. Since
-                // revitLocation is in the mask, the field is deleted rather than cleared.
+                // With no elementId, revitLocation keeps only the project, with null element ids.
                 if (string.IsNullOrEmpty(elementId))
                 {
                     body = new
                     {
                         fields = new
                         {
-                            projectId = new
+                            revitLocation = new
                             {
-                                stringValue = projectId,
-                            },
-                            elementId = new
-                            {
-                                nullValue = (object)null
-                            },
-                            externalId = new 
-                            {
-                                nullValue = (object)null
+                                mapValue = new
+                                {
+                                    fields = new
+                                    {
+                                        projectId = new
+                                        {
+                                            stringValue = projectId,
+                                        },
+                                        elementId = new
+                                        {
+                                            nullValue = (object)null
+                                        },
+                                        externalId = new 
+                                        {
+                                            nullValue = (object)null
+                                        }
+                                    }
+                                }
                             }
                         }
                     };
@@ -996,7 +1025,7 @@ namespace LAYER.Accessors
                     {
                         var item = new ElementExistResponse()
                         {
-                            DocumentId = ((object)doc["missing"]).ToString(),
+                            DocumentId = ((object)doc["missing"]).ToString().LastSplit('/'),
                             Exists = false,
                         };
                         result.Add(item);
@@ -1022,6 +1051,13 @@ namespace LAYER.Accessors
 
                 // get all mappings for the project, then check the ones in the list to see if we need to update the list, or add to it
                 var projectMappings = await this.GetProjectElementMappings(userContext, projectId);
+                if (projectMappings.ResponseCode != ResponseCodeType.Success)
+                {
+                    return new SaveMappingsResponse
+                    {
+                        ResponseCode = projectMappings.ResponseCode
+                    };
+                }
 
                 foreach (var mapping in mappings)
                 {
@@ -1058,10 +1094,10 @@ namespace LAYER.Accessors
                         }
                     });
 
-                    // existing mappings for the same revit element and model are deleted
-                    if (projectMappings.Mappings.Any(x => x.RevitId == mapping.RevitId && x.ModelRevitId == mapping.ModelRevitId))
+                    // other existing mappings for the same revit element and model are deleted
+                    if (projectMappings.Mappings.Any(x => x.RevitId == mapping.RevitId && x.ModelRevitId == mapping.ModelRevitId && x.ElementId != mapping.ElementId))
                     {
-                        var mappingsToDelete = projectMappings.Mappings.Where(x => x.RevitId == mapping.RevitId && x.ModelRevitId == mapping.ModelRevitId);
+                        var mappingsToDelete = projectMappings.Mappings.Where(x => x.RevitId == mapping.RevitId && x.ModelRevitId == mapping.ModelRevitId && x.ElementId != mapping.ElementId);
 
                         foreach (var staleMapping in mappingsToDelete)
                         {
@@ -1989,8 +2025,6 @@ namespace LAYER.Accessors
 
         private object [] CreateCategoryModelsWriteObject(CategoryModel[] categoryModels)
         {
-            // Throws on a null array. SaveCategories can pass a null Models here for an existing
-            // category that has no model list.
             var result = categoryModels.Select(x => new
             {
                 mapValue = new
@@ -2443,7 +2477,7 @@ namespace LAYER.Accessors
                 },
                 updateMask = new
                 {
-                    fieldPaths = new[] { "revitId", "name", "dataType", "discipline", "parameterType", "parameterGroup", "type", "createdAt", "createdBy" }
+                    fieldPaths = new[] { "revitId", "name", "storageType", "discipline", "parameterType", "parameterGroup", "type", "createdAt", "createdBy" }
                 }
             };
             return param;

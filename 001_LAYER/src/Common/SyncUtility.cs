@@ -105,17 +105,17 @@ namespace LAYER.Common
             var filteredProjectElements = elementResponse.Attached.Where(elm => elm.ModelRevitId == _documentId);
 
             // RevitId must be the integer value of a BuiltInCategory; a non-numeric value throws
-            // here. With no categories the OR filter gets an empty list.
+            // here. With no categories no element is collected, so only deletes are sent.
             var projectCategories = categoryResponse.RevitCategories.Select(x => (BuiltInCategory)int.Parse(x.RevitId)).ToArray();
             var categoryFilters = new List<ElementFilter>();
             foreach (var category in projectCategories)
             {
                 categoryFilters.Add(new ElementCategoryFilter(category));
             }
-            LogicalOrFilter multicatFilter = new LogicalOrFilter(categoryFilters);
+            LogicalOrFilter multicatFilter = categoryFilters.Any() ? new LogicalOrFilter(categoryFilters) : null;
             // The collector is lazy and is enumerated again by every Any and Where below, so each
             // comparison rescans the model.
-            var allElements = new FilteredElementCollector(_document).WhereElementIsViewIndependent().WherePasses(multicatFilter).Cast<Autodesk.Revit.DB.Element>();
+            var allElements = multicatFilter == null ? Enumerable.Empty<Autodesk.Revit.DB.Element>() : new FilteredElementCollector(_document).WhereElementIsViewIndependent().WherePasses(multicatFilter).Cast<Autodesk.Revit.DB.Element>();
 
             var elements = new List<SyncElement>();
 

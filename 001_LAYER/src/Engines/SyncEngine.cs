@@ -356,16 +356,16 @@ namespace LAYER.Engines
             var options = model?.DesignOptions ?? Array.Empty<Filter>();
             if (options.Any(a => !a.Checked))
             {
-                // With no design option, the element is rejected when filter "0" is checked; the
-                // lookup below then finds no filter for a null id and changes nothing.
+                // With no design option, the element is judged by the "Main Model" filter "0",
+                // as an element with one is judged by its own filter.
                 if (element.DesignOptionId == null)
                 {
-                    if (options.FirstOrDefault(d => d.Id == "0")?.Checked ?? false)
+                    if (!options.FirstOrDefault(d => d.Id == "0")?.Checked ?? false)
                     {
                         failed = true;
                     }
                 }
-                if (!options.FirstOrDefault(f => f.Id == element.DesignOptionId)?.Checked ?? false)
+                else if (!options.FirstOrDefault(f => f.Id == element.DesignOptionId)?.Checked ?? false)
                 {
                     failed = true;
                 }

@@ -189,7 +189,14 @@ namespace LAYER.Managers
                     // This query is lazy; the Revit elements are only read in the loop below,
                     // after the categories have been saved.
                     var categoryElements = categories.ToList().SelectMany(cat => RevitEngine.GetElementsForCategory(document, Int32.Parse(cat.RevitId)));
-                    await this.ModelAccessor.SaveCategories(userContext, $"projects/{projectId}", categories, documentId);
+                    var categoriesResponseCode = await this.ModelAccessor.SaveCategories(userContext, $"projects/{projectId}", categories, documentId);
+                    if (categoriesResponseCode != ResponseCodeType.Success)
+                    {
+                        return new SyncResponse
+                        {
+                            ResponseCode = categoriesResponseCode
+                        };
+                    }
 
                     var allElements = new Dictionary<string, SyncElement[]>();
                     var syncElements = new List<SyncElement>();

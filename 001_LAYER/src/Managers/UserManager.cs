@@ -65,27 +65,36 @@ namespace LAYER.Managers
 
             App.Instance.destroyAndRecreateBrowser();
 
-            var res = await provider.SignInWithRedirectAsync(providerType, async uri =>
+            UserCredential res = null;
+            try
             {
-                try
+                res = await provider.SignInWithRedirectAsync(providerType, async uri =>
                 {
-                    // Loads the provider page and returns what the browser captured at the auth
-                    // handler URL, which the provider then uses to finish signing in.
-                    var intercepted = await App.Instance.BrowserPanel.LoadUrl(
-                        uri, "https://auth-handler.example/__/auth/handler");
+                    try
+                    {
+                        // Loads the provider page and returns what the browser captured at the auth
+                        // handler URL, which the provider then uses to finish signing in.
+                        var intercepted = await App.Instance.BrowserPanel.LoadUrl(
+                            uri, "https://auth-handler.example/__/auth/handler");
                     
-                    App.Instance.BrowserPanel.HidePanel();
+                        App.Instance.BrowserPanel.HidePanel();
 
-                    return intercepted;
-                }
-                catch (Exception e)
-                {
-                    Logger.Log("Error with SSO Sign In", System.Diagnostics.TraceEventType.Error, e);
-                    // Returning null signals a failed redirect to the provider instead of letting
-                    // the exception escape the callback.
-                    return null;
-                }
-            });
+                        return intercepted;
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Log("Error with SSO Sign In", System.Diagnostics.TraceEventType.Error, e);
+                        // Returning null signals a failed redirect to the provider instead of letting
+                        // the exception escape the callback.
+                        return null;
+                    }
+                });
+            }
+            catch (Exception e)
+            {
+                // A provider that fails to finish the sign-in counts as a failed sign-in.
+                Logger.Log("Error with SSO Sign In", System.Diagnostics.TraceEventType.Error, e);
+            }
 
             // The dashboard is reloaded whether sign-in succeeded or not, so the panel never stays
             // on the provider page.

@@ -157,6 +157,8 @@ namespace LAYER.RevitUI
                     _publishPullButton.Enabled = true;
                     _settingsPullButton.Visible = true;
                     _settingsPullButton.Enabled = true;
+
+                    _signinButton.Visible = false;
                     break;
 
                 case RibbonMode.ProjectsExist:
@@ -181,6 +183,8 @@ namespace LAYER.RevitUI
                     _publishPullButton.Enabled = true;
                     _settingsPullButton.Visible = true;
                     _settingsPullButton.Enabled = true;
+
+                    _signinButton.Visible = false;
 
                     _modelRibbonLabel.Text = fileName;
 

@@ -41,10 +41,12 @@ namespace LAYER.Service
             _doc = doc;
             _docUnits = _doc.GetUnits();
             _builtInGroups = ParameterUtils.GetAllBuiltInGroups();
-            // Category.GetCategory returns null for categories absent from the document, which
-            // would make the .Id access throw here in the constructor.
+            // Category.GetCategory returns null for categories absent from the document; those
+            // are left out.
             _specialCategoryIds = _validSpecialCategories
-                .Select(x => Category.GetCategory(_doc, x).Id.IntegerValue)
+                .Select(x => Category.GetCategory(_doc, x))
+                .Where(x => x != null)
+                .Select(x => x.Id.IntegerValue)
                 .ToList();
         }
 

@@ -1,4 +1,5 @@
 using Layer.Common.DataContracts;
+using Layer.Common.DataContracts.Enums;
 using Layer.Common.DataContracts.Firestore;
 using System.Threading.Tasks;
 
@@ -11,7 +12,7 @@ namespace LAYER.Contracts
 	public interface IModelAccessor : IServiceContractBase
 	{
 		Task<Project[]> GetUserProjects(UserContext userContext);
-		Task SaveCategories(UserContext userContext, string projectPath, Category[] modelCategories, string modelRevitId);
+		Task<ResponseCodeType> SaveCategories(UserContext userContext, string projectPath, Category[] modelCategories, string modelRevitId);
 		Task<GetProjectResponse> GetProjectByRevitDocumentId(UserContext userContext, string documentId);
 		Task<GetProjectResponse> GetRelatedProjects(UserContext userContext, string fileName);
 		Task<GetProjectResponse> GetProjectById(UserContext userContext, string projectId);

@@ -1,7 +1,10 @@
 using DotNetBrowser.Browser;
 using DotNetBrowser.Engine;
+using DotNetBrowser.Navigation.Events;
 using DotNetBrowser.Wpf;
+using LAYER.Common.Logger;
 using System;
+using System.Diagnostics;
 using System.Windows.Controls;
 using Autodesk.Revit.UI;
 using System.Reflection;
@@ -18,6 +21,7 @@ namespace Layer.Client.WpfControls
     {
         private IBrowser _browser;
         private IEngine _engine;
+        private Exception _initializeError;
 
         public MainPage()
         {
@@ -64,8 +68,13 @@ namespace Layer.Client.WpfControls
 
                 mainLayout.Children.Add(view);
             }
-            catch (Exception)
-            {}
+            catch (Exception e)
+            {
+                // The pane stays empty; the cause is logged and kept for LoadUrl.
+                _browser = null;
+                _initializeError = e;
+                Logger.Log("The browser could not be created", TraceEventType.Error, e);
+            }
         }
 
         public void SetupDockablePane(DockablePaneProviderData data)
@@ -79,6 +88,11 @@ namespace Layer.Client.WpfControls
 
         public Task<string> LoadUrl(string url, string waitForUrl = null)
         {
+            if (_browser == null)
+            {
+                throw new InvalidOperationException("The browser could not be created.", _initializeError);
+            }
+
             var tcs = new TaskCompletionSource<string>();
 
             // Replaces the view with a fresh one bound to the same browser.
@@ -91,27 +105,34 @@ namespace Layer.Client.WpfControls
                 mainLayout.Children.Add(view);
             }
 
-            _browser.Navigation.LoadUrl(url);
-
-            // The task completes only when a redirect's URL starts with waitForUrl. A handler is
-            // added on every call and never removed, so earlier handlers keep running on later
-            // redirects.
+            // The task completes only when a redirect's URL starts with waitForUrl. The handler is
+            // added before the load starts, so an early redirect is not missed, and removes itself
+            // at the awaited URL.
             if(waitForUrl != null)
             {
-                _browser.Navigation.NavigationRedirected += (s, e) =>
+                EventHandler<NavigationRedirectedEventArgs> onRedirected = null;
+                onRedirected = (s, e) =>
                 {
                     var redirectedUrl = e.Url;
 
-                    if (redirectedUrl.StartsWith(waitForUrl)) { tcs.TrySetResult(redirectedUrl); }
+                    if (redirectedUrl.StartsWith(waitForUrl)) { _browser.Navigation.NavigationRedirected -= onRedirected; tcs.TrySetResult(redirectedUrl); }
                 };
+                _browser.Navigation.NavigationRedirected += onRedirected;
             }
             else { tcs.SetResult(null); }
+
+            _browser.Navigation.LoadUrl(url);
 
             return tcs.Task;
         }
 
         public async Task clearCahceAndCookies()
         {
+            if (_browser == null)
+            {
+                return;
+            }
+
             // The cache is cleared first, then cookies, which drops the stored sign-in.
             await _browser.Profile.HttpCache.Clear();
             await _browser.Profile.CookieStore.DeleteAllCookies();
@@ -120,8 +141,8 @@ namespace Layer.Client.WpfControls
         public void dispose()
         {
             // The browser goes before the engine that created it.
-            _browser.Dispose();
-            _engine.Dispose();
+            _browser?.Dispose();
+            _engine?.Dispose();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -10,17 +11,18 @@ using DotNetBrowser.Logging;
 using DotNetBrowser.Navigation.Events;
 using DotNetBrowser.Net;
 using DotNetBrowser.Wpf;
+using LAYER.Common.Logger;
 
 namespace Layer.Client.WpfControls
 {
     public partial class MainPage : IDockablePaneProvider
     {
         /// <summary>
-        /// Set only by Initialize; LoadUrl, the cache clear and dispose all expect it to be set
-        /// first.
+        /// Set only by Initialize, and null while creation fails; LoadUrl then reports the cause.
         /// </summary>
         private IBrowser _browser;
         private IEngine _engine;
+        private Exception _initializeError;
 
         public MainPage()
         {
@@ -58,12 +60,14 @@ namespace Layer.Client.WpfControls
                 _browser = _engine.CreateBrowser();
                 var browserView = new BrowserView();
                 browserView.InitializeFrom(_browser);
-                // Any failure in engine or view creation is swallowed, leaving the fields null and
-                // the pane empty.
                 this.mainLayout.Children.Add(browserView);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // The pane stays empty; the cause is logged and kept for LoadUrl.
+                _browser = null;
+                _initializeError = e;
+                Logger.Log("The browser could not be created", TraceEventType.Error, e);
             }
         }
 
@@ -85,6 +89,11 @@ namespace Layer.Client.WpfControls
         /// </summary>
         public Task<string> LoadUrl(string url, string waitForUrl = null)
         {
+            if (_browser == null)
+            {
+                throw new InvalidOperationException("The browser could not be created.", _initializeError);
+            }
+
             var tcs = new TaskCompletionSource<string>();
             // The view is rebuilt on every load once one exists, so the page always shows a fresh
             // view bound to the same browser.
@@ -95,23 +104,26 @@ namespace Layer.Client.WpfControls
                 browserView.InitializeFrom(_browser);
                 this.mainLayout.Children.Add(browserView);
             }
-            _browser.Navigation.LoadUrl(url);
             if (waitForUrl != null)
             {
-                // A new handler is added on each call and never removed, so earlier handlers keep
-                // firing; TrySetResult keeps a second match from throwing.
-                _browser.Navigation.NavigationRedirected += (sender, e) => 
+                // The handler is added before the load starts, so an early redirect is not missed,
+                // and removes itself at the awaited URL.
+                EventHandler<NavigationRedirectedEventArgs> onRedirected = null;
+                onRedirected = (sender, e) => 
                 {
                     var redirectedToUrl = e.Url;
                     if (redirectedToUrl.StartsWith(waitForUrl))
                     {
+                        _browser.Navigation.NavigationRedirected -= onRedirected;
                         tcs.TrySetResult(redirectedToUrl);
                     }
                 };
+                _browser.Navigation.NavigationRedirected += onRedirected;
             }
             else {
                 tcs.SetResult(null);
             }
+            _browser.Navigation.LoadUrl(url);
             return tcs.Task;
         }
 
@@ -120,6 +132,11 @@ namespace Layer.Client.WpfControls
         /// </summary>
         public async Task clearCahceAndCookies()
         {
+            if (_browser == null)
+            {
+                return;
+            }
+
             await _browser.Profile.HttpCache.Clear();
             await _browser.Profile.CookieStore.DeleteAllCookies();
         }
@@ -129,8 +146,8 @@ namespace Layer.Client.WpfControls
         /// </summary>
         public void dispose()
         {
-            _browser.Dispose();
-            _engine.Dispose();
+            _browser?.Dispose();
+            _engine?.Dispose();
         }
     }
 
