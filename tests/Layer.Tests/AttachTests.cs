@@ -61,13 +61,7 @@ namespace Layer.Tests
                 Attachable(sample, BuiltInCategory.OST_Doors, ServerFixture.SampleModelId, optionsOff: new[] { "41" })
             };
             // A project category that lists no model and that this model does not attach.
-            using (var client = new System.Net.Http.HttpClient())
-            {
-                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + user.Token);
-                var url = $"http://127.0.0.1:{_server.Port}/v1/{LAYER.Common.Configuration.FirestoreRootPath}/projects/p1/categories/-2000014";
-                var body = "{\"fields\":{\"revitId\":{\"stringValue\":\"-2000014\"},\"name\":{\"stringValue\":\"Windows\"}}}";
-                Assert.True(client.SendAsync(new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod("PATCH"), url) { Content = new System.Net.Http.StringContent(body) }).Result.IsSuccessStatusCode);
-            }
+            Assert.True(_server.PatchDocument(user, "projects/p1/categories/-2000014", "{\"revitId\":{\"stringValue\":\"-2000014\"},\"name\":{\"stringValue\":\"Windows\"}}"));
 
             var attached = _server.ProjectManager.AttachCategoriesToProject(user, sample, ServerFixture.SampleModelId, categories, ServerFixture.ProjectId).Result;
 

@@ -26,11 +26,7 @@ namespace Layer.Tests
 
         public ServerFixture()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
+            Port = FreePort();
             Server = new LayerServer.Server(Path.Combine(Folder, "seed.json"));
             Server.Start(Port);
             foreach (var name in new[] { "FIRESTORE_EMULATOR_HOST", "FIREBASE_AUTH_EMULATOR_HOST", "FIREBASE_STORAGE_EMULATOR_HOST" })
@@ -71,6 +67,33 @@ namespace Layer.Tests
                 var body = client.GetStringAsync($"http://127.0.0.1:{Port}/v1/{LAYER.Common.Configuration.FirestoreRootPath}/{path}").Result;
                 return Newtonsoft.Json.Linq.JObject.Parse(body);
             }
+        }
+
+        /// <summary>
+        /// Writes the fields of a document straight on the server, as Firestore REST JSON;
+        /// pathAndQuery may carry an update mask.
+        /// </summary>
+        public bool PatchDocument(UserContext user, string pathAndQuery, string fieldsJson)
+        {
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + user.Token);
+                var url = $"http://127.0.0.1:{Port}/v1/{LAYER.Common.Configuration.FirestoreRootPath}/{pathAndQuery}";
+                var request = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod("PATCH"), url) { Content = new System.Net.Http.StringContent("{\"fields\":" + fieldsJson + "}") };
+                return client.SendAsync(request).Result.IsSuccessStatusCode;
+            }
+        }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>

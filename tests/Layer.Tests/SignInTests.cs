@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Net.Http;
 using System.Reflection;
 using System.Windows.Forms;
 using LAYER;
@@ -96,10 +95,7 @@ namespace Layer.Tests
             var app = _server.NewApp(("_uiContext", context));
             App.UserContext = _server.SignIn();
             var host = Environment.GetEnvironmentVariable("FIREBASE_AUTH_EMULATOR_HOST");
-            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            closed.Start();
-            closed.Stop();
-            Environment.SetEnvironmentVariable("FIREBASE_AUTH_EMULATOR_HOST", closed.LocalEndpoint.ToString());
+            Environment.SetEnvironmentVariable("FIREBASE_AUTH_EMULATOR_HOST", "127.0.0.1:" + ServerFixture.FreePort());
             try
             {
                 Assert.False(app.RefreshToken().Result);
@@ -178,14 +174,7 @@ namespace Layer.Tests
         /// </summary>
         private void PatchUserDocument(UserContext user, string locationFields)
         {
-            using (var client = new HttpClient())
-            {
-                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + user.Token);
-                var url = $"http://127.0.0.1:{_server.Port}/v1/{Configuration.FirestoreRootPath}/users/{user.LocalId}?updateMask.fieldPaths=revitLocation";
-                var body = "{\"fields\":{\"revitLocation\":{\"mapValue\":{\"fields\":" + locationFields + "}}}}";
-                var request = new HttpRequestMessage(new HttpMethod("PATCH"), url) { Content = new StringContent(body) };
-                Assert.True(client.SendAsync(request).Result.IsSuccessStatusCode);
-            }
+            Assert.True(_server.PatchDocument(user, $"users/{user.LocalId}?updateMask.fieldPaths=revitLocation", "{\"revitLocation\":{\"mapValue\":{\"fields\":" + locationFields + "}}}"));
         }
     }
 }
