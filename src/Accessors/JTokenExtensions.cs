@@ -18,15 +18,15 @@ namespace LAYER.Accessors
         /// Get Field Type from QueryResult
         /// </summary>
         /// <typeparam name="T">Type of Field Value</typeparam>
-        /// <param name="model">Query Result Model</param>
+        /// <param name="document">Query Result Model</param>
         /// <param name="fieldName">Name of the field</param>
         /// <returns>Value of Field typed</returns>
-        public static T GetFieldValue<T>(this JToken model, string fieldName)
+        public static T GetFieldValue<T>(this JToken document, string fieldName)
         {
             // Firestore-style document shape: each field is an object with exactly one typed key
             // such as "stringValue"; a missing "fields" node or field name yields default(T)
             // instead of throwing.
-            var value = model["fields"]?[fieldName];
+            var value = document["fields"]?[fieldName];
 
             if (value == null)
             {
@@ -94,14 +94,14 @@ namespace LAYER.Accessors
         /// Get Fields From Querry result
         /// </summary>
         /// <typeparam name="T">Class of the object</typeparam>
-        /// <param name="model">Model</param>
+        /// <param name="document">Model</param>
         /// <param name="fieldName">name of the field</param>
         /// <returns>IEnumerable of the result</returns>
-        public static IEnumerable<T> GetFieldValues<T>(this JToken model, string fieldName)
+        public static IEnumerable<T> GetFieldValues<T>(this JToken document, string fieldName)
         {
             // Returns null, never an empty list, when the field is absent, so callers must
             // null-check; BuildRevitModel relies on this through "?.".
-            var value = model["fields"]?[fieldName];
+            var value = document["fields"]?[fieldName];
 
             if (value == null)
             {
@@ -241,7 +241,7 @@ namespace LAYER.Accessors
             return (T)appversion;
         }
 
-        internal static T BuildUnitInfo<T>(string documentName, JToken mapValue)
+        internal static T BuildUnitInfo<T>(string unitName, JToken mapValue)
         {
             if (typeof(T) != typeof(UnitInfo))
             {
@@ -251,7 +251,7 @@ namespace LAYER.Accessors
 
             var unitModel = Activator.CreateInstance(typeof(T));
 
-            (unitModel as UnitInfo).Name = documentName;
+            (unitModel as UnitInfo).Name = unitName;
             (unitModel as UnitInfo).Unit = GetFieldValue<string>(mapValue, "unitName");
             (unitModel as UnitInfo).Symbol = GetFieldValue<string>(mapValue, "unitSymbol");
             (unitModel as UnitInfo).Rounding = GetFieldValue<string>(mapValue, "rounding");

@@ -28,8 +28,7 @@ namespace LAYER.Accessors
 
         public override string TestMe(string input)
         {
-            input = base.TestMe(input);
-            return input;
+            return base.TestMe(input);
         }
 
         /// <summary>
@@ -141,9 +140,8 @@ namespace LAYER.Accessors
                         // This is null when the model category has no entry for modelRevitId. In
                         // that case the null is stored or appended as it is.
                         var modelCat = modelCategory?.Models.FirstOrDefault(b => b.Id == modelRevitId);
-                        var existingCat = serverCat;
                         // manipulate the list
-                        var mCatList = existingCat?.Models?.ToList() ?? new List<CategoryModel>();
+                        var mCatList = serverCat?.Models?.ToList() ?? new List<CategoryModel>();
 
                         // if category exists in model model, modify
                         if (mCatList.FindIndex(m => m.Id == modelRevitId) > -1)
@@ -356,11 +354,11 @@ namespace LAYER.Accessors
 
                         // The dynamic projects value is turned back into JSON text and parsed into
                         // object[], so each entry stays a JSON token and is not bound to Project.
-                        var projJson = JsonConvert.DeserializeObject<object[]>(content.projects.ToString());
+                        var projects = JsonConvert.DeserializeObject<object[]>(content.projects.ToString());
                         
                         return new GetProjectResponse()
                         {
-                            Projects = (object[])projJson,
+                            Projects = (object[])projects,
                             ResponseCode = ResponseCodeType.Success
                         };
 
@@ -422,7 +420,7 @@ namespace LAYER.Accessors
                             ResponseCode = ResponseCodeType.Success,
                             Project =  new Project()
                             {
-                                Id = ((object) document["name"]).ToString().LastSplit('/'),
+                                Id = document["name"].ToString().LastSplit('/'),
                                 Name = document.GetFieldValue<string>("name"),
                                 DeprecatedRevitId = document.GetFieldValue<string>("revitId"),
                                 ConnectedRevitModels = document.GetFieldValues<RevitModel>("connectedRevitModels")?.ToArray(),
@@ -963,10 +961,10 @@ namespace LAYER.Accessors
             using (var client = new HttpClient())
             {
                 //batch to check
-                List<string> documentIds = new List<string>();
+                List<string> documentPaths = new List<string>();
                 foreach (var elementId in elementIds)
                 {
-                    documentIds.Add(
+                    documentPaths.Add(
                         Configuration.FirestoreRootPath + "/projects/" +
                         projectId +
                         "/elements/" +
@@ -975,7 +973,7 @@ namespace LAYER.Accessors
 
                 var documents = new
                 {
-                    documents = documentIds
+                    documents = documentPaths
                 };
 
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + userContext.Token);
@@ -991,33 +989,33 @@ namespace LAYER.Accessors
                 {
                     if (doc["found"] != null)
                     {
-                        var obj = doc["found"];
+                        var foundDocument = doc["found"];
 
-                        string category = null;
-                        var catUrl = obj["fields"]?["category"];
+                        string categoryId = null;
+                        var categoryField = foundDocument["fields"]?["category"];
                         // Older elements keep category as a reference, with the id in categoryId.
                         // Newer ones keep it as a map with an id field.
-                        if (catUrl != null)
+                        if (categoryField != null)
                         {
-                            if (catUrl["referenceValue"] != null)
+                            if (categoryField["referenceValue"] != null)
                             {
-                                category = obj.GetFieldValue<string>("categoryId");
+                                categoryId = foundDocument.GetFieldValue<string>("categoryId");
                             }
-                            else if (catUrl["mapValue"] != null)
+                            else if (categoryField["mapValue"] != null)
                             {
-                                catUrl = catUrl["mapValue"];
-                            category = catUrl.GetFieldValue<string>("id");
+                                categoryField = categoryField["mapValue"];
+                            categoryId = categoryField.GetFieldValue<string>("id");
                             }
                         }
 
                         var item = new ElementExistResponse()
                         {
-                            DocumentId = ((object)obj["name"]).ToString().LastSplit('/'),
+                            DocumentId = foundDocument["name"].ToString().LastSplit('/'),
                             Exists = true,
-                            RevitId = obj.GetFieldValue<string>("revitId"),
-                            ModelRevitId = obj.GetFieldValue<string>("modelRevitId"),
-                            CategoryId = category,
-                            ElementName = obj.GetFieldValue<string>("name")
+                            RevitId = foundDocument.GetFieldValue<string>("revitId"),
+                            ModelRevitId = foundDocument.GetFieldValue<string>("modelRevitId"),
+                            CategoryId = categoryId,
+                            ElementName = foundDocument.GetFieldValue<string>("name")
                         };
                         result.Add(item);
                     }
@@ -1025,7 +1023,7 @@ namespace LAYER.Accessors
                     {
                         var item = new ElementExistResponse()
                         {
-                            DocumentId = ((object)doc["missing"]).ToString().LastSplit('/'),
+                            DocumentId = doc["missing"].ToString().LastSplit('/'),
                             Exists = false,
                         };
                         result.Add(item);
@@ -1301,7 +1299,7 @@ namespace LAYER.Accessors
         {
             return new Category()
             {
-                DocumentId = ((object)doc["name"]).ToString().LastSplit('/'),
+                DocumentId = doc["name"].ToString().LastSplit('/'),
                 IsRevit = !string.IsNullOrWhiteSpace(doc.GetFieldValue<string>("revitId")),
                 Name = doc.GetFieldValue<string>("name"),
                 RevitId = doc.GetFieldValue<string>("revitId"),
@@ -1386,7 +1384,7 @@ namespace LAYER.Accessors
                 {
                     projects.Add(new Project()
                     {
-                        Id = ((object)doc["name"]).ToString().LastSplit('/'),
+                        Id = doc["name"].ToString().LastSplit('/'),
                         Name = doc.GetFieldValue<string>("name"),
                         ConnectedRevitModels = doc.GetFieldValues<RevitModel>("connectedRevitModels")?.ToArray(),
                     });
@@ -1394,7 +1392,7 @@ namespace LAYER.Accessors
 
                 if (document["nextPageToken"] != null)
                 {
-                    nextPageToken = ((object)document["nextPageToken"]).ToString();
+                    nextPageToken = document["nextPageToken"].ToString();
                 }
             }
 
@@ -1417,33 +1415,33 @@ namespace LAYER.Accessors
             var documents = document["documents"];
             if (documents != null)
             {
-                foreach (var document2 in documents)
+                foreach (var elementDocument in documents)
                 {
                     string catId = null;
                     string catName = null;
                     
-                    var p1 = document2["fields"]?["category"];
-                    if (p1 != null)
+                    var categoryField = elementDocument["fields"]?["category"];
+                    if (categoryField != null)
                     {
-                        if (p1["referenceValue"] != null)
+                        if (categoryField["referenceValue"] != null)
                         {
-                            catId = document2.GetFieldValue<string>("categoryId");
-                            catName = document2.GetFieldValue<string>("categoryLabel");
+                            catId = elementDocument.GetFieldValue<string>("categoryId");
+                            catName = elementDocument.GetFieldValue<string>("categoryLabel");
                         }
-                        else if (p1["mapValue"] != null)
+                        else if (categoryField["mapValue"] != null)
                         {
-                            p1 = p1["mapValue"];
-                            catId = p1.GetFieldValue<string>("id");
-                            catName = p1.GetFieldValue<string>("name");
+                            categoryField = categoryField["mapValue"];
+                            catId = categoryField.GetFieldValue<string>("id");
+                            catName = categoryField.GetFieldValue<string>("name");
                         }
                     }
                     
                     var el = new Element
                     {
-                        Id = ((object) document2["name"]).ToString().LastSplit('/'),
-                        Name = document2.GetFieldValue<string>("name"),
-                        RevitId = document2.GetFieldValue<string>("revitId"),
-                        ModelRevitId = document2.GetFieldValue<string>("modelRevitId"),
+                        Id = elementDocument["name"].ToString().LastSplit('/'),
+                        Name = elementDocument.GetFieldValue<string>("name"),
+                        RevitId = elementDocument.GetFieldValue<string>("revitId"),
+                        ModelRevitId = elementDocument.GetFieldValue<string>("modelRevitId"),
                         CategoryId = catId,
                         CategoryName = catName
                     };
@@ -1452,7 +1450,7 @@ namespace LAYER.Accessors
 
                 if (document["nextPageToken"] != null)
                 {
-                    pageToken = ((object)document["nextPageToken"]).ToString();
+                    pageToken = document["nextPageToken"].ToString();
                 }
             }
 
@@ -1486,7 +1484,7 @@ namespace LAYER.Accessors
 
                     if (document["nextPageToken"] != null)
                     {
-                        nextPageToken = ((object)document["nextPageToken"]).ToString();
+                        nextPageToken = document["nextPageToken"].ToString();
                     }
                 }
             }
@@ -1514,8 +1512,8 @@ namespace LAYER.Accessors
                 
                 var resContent = await response.Content.ReadAsStringAsync();
                 var document = JToken.Parse(resContent);
-                var newDocId = ((object) document["name"]).ToString().Split('/');
-                return newDocId[newDocId.Length - 1];
+                var nameSegments = document["name"].ToString().Split('/');
+                return nameSegments[nameSegments.Length - 1];
             }
         }
 
@@ -1544,8 +1542,8 @@ namespace LAYER.Accessors
                 
                 var content = await response.Content.ReadAsStringAsync();
                 var document = JToken.Parse(content);
-                var newDocId = ((object) document["name"]).ToString().Split('/');
-                return newDocId[newDocId.Length - 1];
+                var nameSegments = document["name"].ToString().Split('/');
+                return nameSegments[nameSegments.Length - 1];
             }
         }
 
@@ -1631,19 +1629,19 @@ namespace LAYER.Accessors
         private CategoryModel[] GetCategoryModels(JToken categoryDocument)
         {
             var models = new List<CategoryModel>();
-            var p = categoryDocument["fields"]?["modelRevitIds"];
-            if (p != null)
+            var modelRevitIdsField = categoryDocument["fields"]?["modelRevitIds"];
+            if (modelRevitIdsField != null)
             {
-                var p2 = p["arrayValue"]?["values"];
-                if (p2 != null)
+                var modelValues = modelRevitIdsField["arrayValue"]?["values"];
+                if (modelValues != null)
                 {
-                    foreach (var modelDocument in p2)
+                    foreach (var modelDocument in modelValues)
                     {
                         if (modelDocument["stringValue"] != null)
                         {
                             models.Add(new CategoryModel()
                             {
-                                Id = ((object)modelDocument["stringValue"]).ToString(),
+                                Id = modelDocument["stringValue"].ToString(),
                                 DesignOptions = null,
                                 Phases = null,
                                 Worksets = null
@@ -1676,7 +1674,7 @@ namespace LAYER.Accessors
         /// </summary>
         private object CreateNewElement(string userId, DateTime timestamp, Element element)
         {
-            var write = new
+            return new
             {
                 update = new
                 {
@@ -1771,7 +1769,6 @@ namespace LAYER.Accessors
                     fieldPaths = new[] { "revitId", "revitKind", "category", "createdPhaseId", "designOptionId", "modelRevitId", "name", "status", "family", "type", "typeId", "worksetId", "createdAt", "createdBy", "updatedAt", "updatedBy", "deletedAt", "deletedBy"}
                 }
             };
-            return write;
         }
 
         /// <summary>
@@ -1783,7 +1780,7 @@ namespace LAYER.Accessors
         {
             if (element.RevitId != null)
             {
-                var write = new
+                return new
                 {
                     update = new
                     {
@@ -1870,11 +1867,10 @@ namespace LAYER.Accessors
                         }
                     }
                 };
-                return write;                
             }
             else
             {
-                var write = new
+                return new
                 {
                     update = new
                     {
@@ -1900,7 +1896,6 @@ namespace LAYER.Accessors
                         }
                     }
                 };
-                return write;    
             }
    
         }
@@ -1911,7 +1906,7 @@ namespace LAYER.Accessors
         /// </summary>
         private object CreateDeleteElement(string userId, DateTime timestamp, Element element)
         {
-            var write = new
+            return new
             {
                 update = new
                 {
@@ -1941,7 +1936,6 @@ namespace LAYER.Accessors
                     fieldPaths = new[] { "updatedAt", "updatedBy", "deletedAt", "deletedBy" }
                 }
             };
-            return write;
         }
 
         /// <summary>
@@ -1950,7 +1944,7 @@ namespace LAYER.Accessors
         /// </summary>
         private object CreateUpdateLog(string userId, DateTime timestamp, string projectId, ParameterChange change)
         {
-            var write = new
+            return new
             {
                 update = new
                 {
@@ -1976,12 +1970,11 @@ namespace LAYER.Accessors
                     fieldPaths = new[] { "stage", "updatedAt", "updatedBy" }
                 }
             };
-            return write;
         }
 
         private object CreateConnectedRevitModelMapWriteObject(RevitModel[] models)
         {
-            IDictionary<string, object> o = new ExpandoObject();
+            IDictionary<string, object> modelsById = new ExpandoObject();
             foreach (RevitModel model in models)
             {
                 var item = new
@@ -2017,15 +2010,15 @@ namespace LAYER.Accessors
                     }
                 };
 
-                o.Add(model.Id, item);
+                modelsById.Add(model.Id, item);
             }
 
-            return o;
+            return modelsById;
         }
 
         private object [] CreateCategoryModelsWriteObject(CategoryModel[] categoryModels)
         {
-            var result = categoryModels.Select(x => new
+            return categoryModels.Select(x => new
             {
                 mapValue = new
                 {
@@ -2059,8 +2052,6 @@ namespace LAYER.Accessors
                     }
                 }
             }).ToArray();
-
-            return result;
         }
 
         /// <summary>
@@ -2074,7 +2065,7 @@ namespace LAYER.Accessors
                 return Array.Empty<object>();
             }
 
-            var result = filters.Select(f => new
+            return filters.Select(f => new
             {
                 mapValue = new
                 {
@@ -2095,8 +2086,6 @@ namespace LAYER.Accessors
                     }
                 }
             }).ToArray();
-
-            return result;
         }
 
         /// <summary>
@@ -2106,7 +2095,7 @@ namespace LAYER.Accessors
         /// </summary>
         private object CreateParamsWriteObject(string userId, string projectId, string elementId, string categoryId, Param[] parameters, DateTime writeDate)
         {
-            IDictionary<string, object> o = new ExpandoObject();
+            IDictionary<string, object> valueFields = new ExpandoObject();
             foreach (Param param in parameters)
             {
                 string writename = "NOIDFOUND";
@@ -2132,7 +2121,7 @@ namespace LAYER.Accessors
                 // A repeated key gets the parameter type added to it, for example "room" becomes
                 // "room-TEXT". If that key repeats as well, the add throws, and the catch logs it
                 // and drops the parameter.
-                if (o.ContainsKey(writename))
+                if (valueFields.ContainsKey(writename))
                 {
                     writename = $"{writename}-{param.Type?.ToUpper()}";
                 }
@@ -2192,7 +2181,7 @@ namespace LAYER.Accessors
                     };
                     try
                     {
-                        o.Add(writename, item);
+                        valueFields.Add(writename, item);
                         
                     }
                     catch (Exception e)
@@ -2254,7 +2243,7 @@ namespace LAYER.Accessors
                     };
                     try
                     {
-                        o.Add(writename, item);
+                        valueFields.Add(writename, item);
                     }
                     catch (Exception e)
                     {
@@ -2264,16 +2253,14 @@ namespace LAYER.Accessors
             }
 
             // This write has no update mask, so it replaces the whole values document.
-            var write = new
+            return new
             {
                 update = new
                 {
-                    fields = o,
+                    fields = valueFields,
                     name = $"{Configuration.FirestoreRootPath}/{PathHelper.CategoryParameterValuesPath(projectId, categoryId)}/{elementId}",
                 }
             };
-            
-            return write;           
         }
 
         private object CreateCategoryModelRevitIdsObject()
@@ -2284,15 +2271,15 @@ namespace LAYER.Accessors
         /// <summary>
         /// Each unit is keyed by its Name. A null list writes an empty map.
         /// </summary>
-        private object CreateProjectUnitFields(UnitInfo[] unitTypes)
+        private object CreateProjectUnitFields(UnitInfo[] units)
         {
-            IDictionary<string, object> o = new ExpandoObject();
-            if (unitTypes == null)
+            IDictionary<string, object> unitFields = new ExpandoObject();
+            if (units == null)
             {
-                unitTypes = Array.Empty<UnitInfo>();
+                units = Array.Empty<UnitInfo>();
             }
             
-            foreach (UnitInfo unitType in unitTypes)
+            foreach (UnitInfo unit in units)
             {
                 var item = new
                 {
@@ -2302,29 +2289,29 @@ namespace LAYER.Accessors
                         {
                             unitName = new
                             {
-                                stringValue = unitType.Unit ?? string.Empty
+                                stringValue = unit.Unit ?? string.Empty
                             },
                             unitSymbol = new
                             {
-                                stringValue = unitType.Symbol ?? string.Empty,
+                                stringValue = unit.Symbol ?? string.Empty,
                             },
                             rounding = new
                             {
-                                stringValue = unitType.Rounding ?? string.Empty,
+                                stringValue = unit.Rounding ?? string.Empty,
                             },
                             accuracy = new
                             {
-                                stringValue = unitType.Accuracy ?? string.Empty,
+                                stringValue = unit.Accuracy ?? string.Empty,
                             },
                         }
                     }                    
                 };
 
-                o.Add(unitType.Name, item);
+                unitFields.Add(unit.Name, item);
 
             }
 
-            return o;
+            return unitFields;
         }
 
         /// <summary>
@@ -2359,9 +2346,7 @@ namespace LAYER.Accessors
 
                 var content = await response.Content.ReadAsStringAsync();
 
-                var document = JToken.Parse(content);
-
-                return ParseProjectDocument(document);
+                return ParseProjectDocument(JToken.Parse(content));
             }
         }
         
@@ -2388,7 +2373,7 @@ namespace LAYER.Accessors
         private ParameterChange ParseParameterChangeDocument(JToken document)
         {
             var element = document["fields"]?["element"]?["mapValue"];
-            var change = new ParameterChange
+            return new ParameterChange
             {
                 DocumentId = document["name"].Value<string>().LastSplit('/'),
                 CreatedAt = document.GetFieldValue<DateTime>("createdAt"),
@@ -2401,7 +2386,6 @@ namespace LAYER.Accessors
                 ModelRevitId = element?.GetFieldValue<string>("modelRevitId"),
                 Stage = document.GetFieldValue<string>("stage"),
             };
-            return change;
         }
 
         /// <summary>
@@ -2430,7 +2414,7 @@ namespace LAYER.Accessors
                     writename = parameter.Id;
                     break;
             }
-            var param = new
+            return new
             {
                 update = new
                 {
@@ -2480,7 +2464,6 @@ namespace LAYER.Accessors
                     fieldPaths = new[] { "revitId", "name", "storageType", "discipline", "parameterType", "parameterGroup", "type", "createdAt", "createdBy" }
                 }
             };
-            return param;
         }
 
         /// <summary>
@@ -2513,12 +2496,11 @@ namespace LAYER.Accessors
                         iterationurl += "&pageToken=" + pageToken;
                     }
 
-                    var resp = await GetPageList(client, new Uri(iterationurl));
-                    string newToken = resp.Item1;
+                    var page = await GetPageList(client, new Uri(iterationurl));
+                    string newToken = page.Item1;
                     end = string.IsNullOrEmpty(newToken);
                     pageToken = newToken;
-                    var list = resp.Item2;
-                    parameters.AddRange(this.CreateCategoryParameters(list));
+                    parameters.AddRange(this.CreateCategoryParameters(page.Item2));
                 }
 
                 return parameters.ToArray();
@@ -2536,23 +2518,23 @@ namespace LAYER.Accessors
             // empty or error page.
             if (document["documents"] != null && document["nextPageToken"] != null)
             {
-                pageToken = ((object) document["nextPageToken"]).ToString();
+                pageToken = document["nextPageToken"].ToString();
             }
 
             return Tuple.Create(pageToken, document);
         }
 
-        private Param[] CreateCategoryParameters(JToken obj)
+        private Param[] CreateCategoryParameters(JToken pageDocument)
         {
             List<Param> parameters = new List<Param>();
-            var documents = obj["documents"];
+            var documents = pageDocument["documents"];
             if (documents != null)
             {
                 foreach (var document in documents)
                 {
                     var param = new Param
                     {
-                        Id = ((object) document["name"]).ToString().LastSplit('/'),
+                        Id = document["name"].ToString().LastSplit('/'),
                     };
                     parameters.Add(param);
                 }

@@ -37,8 +37,7 @@ namespace LAYER.Accessors
         {
             try
             {
-                var credential = await GetFirebaseProvider().SignInWithEmailAndPasswordAsync(email, password).ConfigureAwait(false);
-                return (SignInResponse)credential;
+                return (SignInResponse)await GetFirebaseProvider().SignInWithEmailAndPasswordAsync(email, password).ConfigureAwait(false);
             }
             catch (FirebaseAuthException e)
             {

@@ -55,12 +55,10 @@ namespace LAYER.Common
             var channelCredentials = credential.ToChannelCredentials();
             // The builder gets only credentials, so any proxy comes from the environment variable
             // set above and must be in place before Build.
-            var client = new FirestoreClientBuilder
+            return new FirestoreClientBuilder
             {
                 ChannelCredentials = channelCredentials
             }.Build();
-
-            return client;
         }
     }
 }

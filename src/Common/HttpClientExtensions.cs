@@ -13,14 +13,11 @@ namespace LAYER.Common
         /// PATCH is not natively available.
         /// Source: https://stackoverflow.com/a/39561657
         /// </summary>
-        public static async Task<HttpResponseMessage> PatchAsync(this HttpClient client, Uri requestUri, HttpContent iContent)
+        public static async Task<HttpResponseMessage> PatchAsync(this HttpClient client, Uri requestUri, HttpContent content)
         {
             // HttpMethod has no static Patch here, so the verb is built from its name.
-            HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = iContent };
-            HttpResponseMessage response = new HttpResponseMessage();
-
-            response = await client.SendAsync(request);
-            return response;
+            HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) { Content = content };
+            return await client.SendAsync(request);
         }
 
         public static Task<HttpResponseMessage> ContinueWithLogging(this Task<HttpResponseMessage> task, Uri requestUrl)

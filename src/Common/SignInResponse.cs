@@ -23,7 +23,7 @@ namespace LAYER.Common
                 return null;
             }
 
-            var serviceResponse = new SignInResponse
+            return new SignInResponse
             {
                 UserLocalId = userCredential?.User?.Info?.Uid,
                 UserDisplayName = userCredential?.User?.Info?.DisplayName,
@@ -32,8 +32,6 @@ namespace LAYER.Common
                 RefreshToken = userCredential.User.Credential.RefreshToken,
                 Token = userCredential.User.Credential.IdToken
             };
-
-            return serviceResponse;
         }
     }
 }

@@ -34,30 +34,30 @@ namespace LAYER.Common
         /// Example: ["a","b"] gives "updateMask.fieldPaths=a&amp;updateMask.fieldPaths=b"; an empty
         /// array gives "". Values are not URL-encoded.
         /// </summary>
-        public static string FieldUpdateMaskQueryParameter(string[] arr)
+        public static string FieldUpdateMaskQueryParameter(string[] fieldPaths)
         {
-            if (arr == null)
+            if (fieldPaths == null)
             {
                 return null;
             }
 
             var fieldMask = new StringBuilder();
-            foreach (var value in arr)
+            foreach (var value in fieldPaths)
             {
                 fieldMask.Append("updateMask.fieldPaths=" + value + "&");
             }
             return fieldMask.ToString().TrimEnd('&');
         }
 
-        public static string FieldMaskQueryParameter(string[] arr)
+        public static string FieldMaskQueryParameter(string[] fieldPaths)
         {
-            if (arr == null)
+            if (fieldPaths == null)
             {
                 return null;
             }
 
             var fieldMask = new StringBuilder();
-            foreach (var value in arr)
+            foreach (var value in fieldPaths)
             {
                 fieldMask.Append("mask.fieldPaths=" + value + "&");
             }

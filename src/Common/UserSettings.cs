@@ -18,7 +18,7 @@ namespace LAYER.Common
         public UserContext LoadUserSettings()
         {
             var userStore = GetUserStore();
-            var userContext = new UserContext
+            return new UserContext
             {
                 LocalId = userStore.LocalId,
                 CreatedAt = userStore.CreatedAt,
@@ -28,9 +28,6 @@ namespace LAYER.Common
                 Token = userStore.Token,
                 AppVersion = Assembly.GetAssembly(App.Instance.GetType()).GetName().Version.ToString()
             };
-
-
-            return userContext;
         }
 
 

@@ -5,7 +5,6 @@ using Layer.Common.DataContracts.Enums;
 using Layer.Common.DataContracts.Enums.Helper;
 using NLog;
 using NLog.Config;
-using NLog.Layouts;
 using NLog.Targets;
 using System;
 using System.Diagnostics;
@@ -36,7 +35,7 @@ namespace LAYER.Common.Logger
                 // Layer\logs.txt.
                 var logFilePath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Layer"), "logs.txt");
 
-                var fileTarget = new FileTarget("logfile") { FileName = (Layout)logFilePath };
+                var fileTarget = new FileTarget("logfile") { FileName = logFilePath };
                 var consoleTarget = new ConsoleTarget("logconsole");
 
                 // The console receives Info and above and the file Debug and above, but Log never
