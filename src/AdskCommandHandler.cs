@@ -11,12 +11,12 @@ namespace LAYER
     /// </summary>
     public class AdskCommandHandler : ICommand
     {
-        private string AssemblyName { get; set; }
+        private string AssemblyPath { get; set; }
         private string ClassName { get; set; }
 
-        public AdskCommandHandler(string assemblyName, string className)
+        public AdskCommandHandler(string assemblyPath, string className)
         {
-            this.AssemblyName = assemblyName;
+            this.AssemblyPath = assemblyPath;
             this.ClassName = className;
         }
 
@@ -30,8 +30,8 @@ namespace LAYER
         public void Execute(object parameter)
         {
             // LoadFrom loads the assembly from the given path.
-            var myassembly = System.Reflection.Assembly.LoadFrom(this.AssemblyName);
-            IExternalCommand buttonAction = myassembly.CreateInstance(this.ClassName) as IExternalCommand;
+            var assembly = System.Reflection.Assembly.LoadFrom(this.AssemblyPath);
+            IExternalCommand command = assembly.CreateInstance(this.ClassName) as IExternalCommand;
 
             // The command runs with null command data and elements, so it must not depend on
             // either.
@@ -39,7 +39,7 @@ namespace LAYER
             string message = string.Empty;
             ElementSet elements = null;
 
-            buttonAction.Execute(revitCommandData, ref message, elements);
+            command.Execute(revitCommandData, ref message, elements);
         }
     }
 }

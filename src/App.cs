@@ -57,12 +57,12 @@ namespace LAYER
             }
         }
         private LayerTab _tab = null;
-        private string _documentId = null;
+        private string _projectId = null;
         private string _modelRevitId = null;
 
         private Document _current_active_doc;
 
-        public string ProjectId { get => _documentId; set => _documentId = value; }
+        public string ProjectId { get => _projectId; set => _projectId = value; }
         public string ModelRevitId { get => _modelRevitId; set => _modelRevitId = value; }
         public Document CurrentDocument { get => _current_active_doc; }
         public IUnityContainer Container { get => _container; set => _container = value; }
@@ -145,7 +145,7 @@ namespace LAYER
             catch (Exception e)
             {
                 Logger.Log("OnStartup error", TraceEventType.Critical, e);
-                Logger.IntercomLog("OnStartup error", _documentId, IntercomEvent.StartupException, e); 
+                Logger.IntercomLog("OnStartup error", _projectId, IntercomEvent.StartupException, e); 
 
                 return Result.Failed;
             }
@@ -174,7 +174,7 @@ namespace LAYER
             catch (Exception e)
             {
                 Logger.Log("OnShutdown error", TraceEventType.Critical, e);
-                Logger.IntercomLog("OnShutdown error", _documentId, IntercomEvent.Exception, null);
+                Logger.IntercomLog("OnShutdown error", _projectId, IntercomEvent.Exception, null);
             }
 
             return Result.Succeeded;
@@ -309,7 +309,7 @@ namespace LAYER
             catch (Exception e)
             {
                 Logger.Log("RefreshUserToken threw an exception", TraceEventType.Error, e);
-                Logger.IntercomLog("RefreshUserToken threw an exception", _documentId, IntercomEvent.Exception, e);
+                Logger.IntercomLog("RefreshUserToken threw an exception", _projectId, IntercomEvent.Exception, e);
 
                 _uiContext.Post(o => SignOutUser(), null);
             }
@@ -389,10 +389,10 @@ namespace LAYER
                         // The element's type is queued as well, always with SyncType.Add even when
                         // the instance itself was modified. Repeated edits therefore queue the
                         // same type many times.
-                        var typeElement = element.GetTypeId();
-                        if (typeElement != null && typeElement != ElementId.InvalidElementId)
+                        var typeId = element.GetTypeId();
+                        if (typeId != null && typeId != ElementId.InvalidElementId)
                         {
-                            var typeSyncElement = doc.GetElement(typeElement)
+                            var typeSyncElement = doc.GetElement(typeId)
                                 .GetSyncElement(documentId);
                             typeSyncElement.SyncType = SyncType.Add;
                             var typeItem = new QueueItem()
@@ -423,10 +423,10 @@ namespace LAYER
                             Timestamp = DateTime.Now
                         };
                         _queue?.Add(item);
-                        var typeElement = element.GetTypeId();
-                        if (typeElement != null && typeElement != ElementId.InvalidElementId)
+                        var typeId = element.GetTypeId();
+                        if (typeId != null && typeId != ElementId.InvalidElementId)
                         {
-                            var typeSyncElement = doc.GetElement(typeElement).GetSyncElement(documentId);
+                            var typeSyncElement = doc.GetElement(typeId).GetSyncElement(documentId);
                             typeSyncElement.SyncType = SyncType.Add;
                             var typeItem = new QueueItem()
                             {
@@ -611,7 +611,7 @@ namespace LAYER
                     catch (Exception ex)
                     {
                         Logger.Log(ex.Message, TraceEventType.Verbose);
-                        Logger.IntercomLog(ex.Message, _documentId, IntercomEvent.Exception, null);
+                        Logger.IntercomLog(ex.Message, _projectId, IntercomEvent.Exception, null);
                     }
                     finally
                     {
@@ -712,9 +712,9 @@ namespace LAYER
 
         public void ShowSignInForm(Document document)
         {
-            using var sign = new SignIn();
+            using var signInForm = new SignIn();
 
-            if (sign.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (signInForm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 OnLoginSuccess();
             }
@@ -731,10 +731,10 @@ namespace LAYER
 
         public void ShowAttachForm(Document document)
         {
-            var fileReference = GetActiveDocumentId(document);
-            using var attach = new AttachForm(document, fileReference);
+            var documentId = GetActiveDocumentId(document);
+            using var attachForm = new AttachForm(document, documentId);
 
-            if (attach.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (attachForm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 ClearQueue();
             }
@@ -889,8 +889,8 @@ namespace LAYER
                 throw new Exception("Configuration not found");
             }
 
-            Version currentRevitVersion = GetType().Assembly.GetName().Version;
-            Version currentVersion = new Version(currentRevitVersion.Major, currentRevitVersion.Minor, currentRevitVersion.Build);
+            Version assemblyVersion = GetType().Assembly.GetName().Version;
+            Version currentVersion = new Version(assemblyVersion.Major, assemblyVersion.Minor, assemblyVersion.Build);
 
             // Only entries newer than this build count. The dialog appears once if any exist,
             // whether or not they are required.

@@ -33,25 +33,25 @@ namespace LAYER
         private const string COLUMN_NAME_WORKSET = "Workset";
         private const string COLUMN_NAME_DESIGN_OPTION = "DesignOption";
 
-        public AttachForm(Document d, string documentId)
+        public AttachForm(Document document, string documentId)
         {
             InitializeComponent();
             // The designer texts hold a {0} placeholder, which is filled here with the product
             // name.
             Text = string.Format(Text, "Layer");
-            Description.Text = string.Format(Description.Text, "Layer");
             categoriesLabel.Text = string.Format(categoriesLabel.Text, "Layer");
+            projectLabel.Text = string.Format(projectLabel.Text, "Layer");
             attachButton.BackColor = Configuration.LayerBgPrimaryColor;
             attachButton.FlatAppearance.BorderColor = Configuration.LayerPrimaryColor;
             attachButton.ForeColor = Configuration.LayerPrimaryColor;
             // Columns are looked up by name, so these constants have to stay in step with the
             // column names set in InitializeComponent.
-            dataGridView1.Columns[COLUMN_NAME_COUNT].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            dataGridView1.Columns[COLUMN_NAME_PHASE].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            dataGridView1.Columns[COLUMN_NAME_WORKSET].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            dataGridView1.Columns[COLUMN_NAME_DESIGN_OPTION].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter; 
+            categoriesGrid.Columns[COLUMN_NAME_COUNT].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+            categoriesGrid.Columns[COLUMN_NAME_PHASE].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+            categoriesGrid.Columns[COLUMN_NAME_WORKSET].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+            categoriesGrid.Columns[COLUMN_NAME_DESIGN_OPTION].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter; 
 
-            _doc = d;
+            _doc = document;
             _documentId = documentId;
         }
 
@@ -107,7 +107,7 @@ namespace LAYER
             // as UpdateSyncCounts, runs only after _categoriesVm has been assigned.
             InvokeUI(() =>
             {
-                dataGridView1.Rows.Clear();
+                categoriesGrid.Rows.Clear();
 
                 var categories = new List<CategoryViewModel>();
                 var phases = _doc.GetPhases();
@@ -126,8 +126,8 @@ namespace LAYER
                     // This counts only placed instances, meaning no types and no view-specific
                     // elements such as annotations. The Count column shows this number, and the
                     // sync total adds it up.
-                    var elements = new LogicalOrFilter(new List<ElementFilter> { new ElementCategoryFilter(builtInCategory) });
-                    var elementCount = new FilteredElementCollector(_doc).WhereElementIsNotElementType().WhereElementIsViewIndependent().WherePasses(elements).GetElementCount();
+                    var categoryFilter = new LogicalOrFilter(new List<ElementFilter> { new ElementCategoryFilter(builtInCategory) });
+                    var elementCount = new FilteredElementCollector(_doc).WhereElementIsNotElementType().WhereElementIsViewIndependent().WherePasses(categoryFilter).GetElementCount();
                     var phaseFilters = new List<Layer.Common.DataContracts.Filter>();
                     // Phase items
                     foreach (var p in phases)
@@ -179,7 +179,7 @@ namespace LAYER
                 // on that.
                 _categoriesVm = categories.OrderBy(a => a.Category).ToArray();
                 var bindingSource1 = new BindingSource(new BindingList<CategoryViewModel>(_categoriesVm), null);
-                dataGridView1.DataSource = bindingSource1;
+                categoriesGrid.DataSource = bindingSource1;
             });
         }
 
@@ -210,7 +210,7 @@ namespace LAYER
         /// When PopulateForm sets SelectedIndex to 0 for an already linked project, this handler
         /// also fires. That way the locked project still fills _selectedProjectId.
         /// </summary>
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void projectsDropDownList_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (projectsDropDownList.SelectedItem != null)
             {
@@ -223,7 +223,7 @@ namespace LAYER
             }
         }
 
-        private void addProjectButton_Click(object sender, EventArgs e)
+        private void addProjectLink_LinkClicked(object sender, EventArgs e)
         {
             System.Diagnostics.Process.Start("https://app.example/dashboard?modal=create-project");
         }
@@ -257,9 +257,9 @@ namespace LAYER
                         };
                     }).ToArray();
 
-                using (var messageBox = new SaveAndAttachDialog())
+                using (var saveAndAttachDialog = new SaveAndAttachDialog())
                 {
-                    if (messageBox.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    if (saveAndAttachDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         bool fileSaved = false;
                         // This call blocks on Result. The UI reaction is queued with InvokeUI, and
@@ -276,7 +276,7 @@ namespace LAYER
                                     this.DialogResult = System.Windows.Forms.DialogResult.OK;
                                     // The model is saved only when the user chose AttachAndSave in
                                     // SaveAndAttachDialog.
-                                    if (messageBox.CustomDialogResult == SaveAndAttachResult.AttachAndSave)
+                                    if (saveAndAttachDialog.CustomDialogResult == SaveAndAttachResult.AttachAndSave)
                                     {
                                         fileSaved = App.Instance.SaveCurrentDoc();
                                     }
@@ -305,9 +305,9 @@ namespace LAYER
         /// BeginInvoke needs the form's window handle and returns without waiting, so callers must
         /// not assume the UI has changed when it returns.
         /// </summary>
-        private void InvokeUI(Action a)
+        private void InvokeUI(Action action)
         {
-            this.BeginInvoke(new MethodInvoker(a));
+            this.BeginInvoke(new MethodInvoker(action));
         }
 
         private void LoadProjects()
@@ -326,7 +326,7 @@ namespace LAYER
 
         private void PopulateForm()
         {
-            Project[] projectsDropdown = App.Instance.Container.Resolve<IProjectManager>().GetProjects(App.UserContext).Result;
+            Project[] projects = App.Instance.Container.Resolve<IProjectManager>().GetProjects(App.UserContext).Result;
             string[] categories = App.Instance.Container.Resolve<IProjectManager>().GetCategories(App.UserContext).Result;
 
             var projectResponse = App.Instance.Container.Resolve<IProjectManager>().GetProjectByRevitDocumentId(App.UserContext, _documentId).Result;
@@ -354,7 +354,7 @@ namespace LAYER
                 InvokeUI(() => {
                     addProjectLink.Visible = true;
                     projectsDropDownList.Items.Clear();
-                    projectsDropDownList.Items.AddRange(projectsDropdown);
+                    projectsDropDownList.Items.AddRange(projects);
                     projectsDropDownList.DisplayMember = nameof(Project.Name);
                 });
             }
@@ -398,14 +398,14 @@ namespace LAYER
             e.DrawFocusRectangle();
         }
 
-        private void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
+        private void categoriesGrid_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             // Committing on content click makes a checkbox toggle raise CellValueChanged at once,
             // instead of waiting until the cell loses focus, so the sync total follows each click.
-            this.dataGridView1.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            this.categoriesGrid.CommitEdit(DataGridViewDataErrorContexts.Commit);
         }
 
-        private void dataGridView1_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        private void categoriesGrid_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             // CellValueChanged can fire while the grid is being bound before the form has a
             // handle. UpdateSyncCounts calls BeginInvoke, and that needs a handle.
@@ -415,11 +415,11 @@ namespace LAYER
             }
         }
 
-        private void dataGridView1_CellClick(object sender, DataGridViewCellEventArgs e)
+        private void categoriesGrid_CellClick(object sender, DataGridViewCellEventArgs e)
         {
             // A row index below zero means the header row. Only the three filter columns open the
             // selection dialog.
-            if (e.RowIndex < 0 || !(e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_PHASE].Index || e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_WORKSET].Index || e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_DESIGN_OPTION].Index))
+            if (e.RowIndex < 0 || !(e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_PHASE].Index || e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_WORKSET].Index || e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_DESIGN_OPTION].Index))
             {
                 return;
             }
@@ -427,20 +427,20 @@ namespace LAYER
             var currentItems = Array.Empty<FilterItem>();
             var title = string.Empty;
 
-            if (e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_PHASE].Index)
+            if (e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_PHASE].Index)
             {
                 title = "Phases";
                 // Display Phases
                 currentItems = cat.Phases.Select(a => new FilterItem { Id = a.Id, Name = a.Name, Checked = a.Checked }).ToArray();
             }
 
-            if (e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_WORKSET].Index)
+            if (e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_WORKSET].Index)
             {
                 title = "Worksets";
                 currentItems = cat.Worksets.Select(a => new FilterItem { Id = a.Id, Name = a.Name, Checked = a.Checked }).ToArray();
             }
 
-            if (e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_DESIGN_OPTION].Index)
+            if (e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_DESIGN_OPTION].Index)
             {
                 title = "Design Options";
                 currentItems = cat.DesignOptions.Select(a => new FilterItem { Id = a.Id, Name = a.Name, Checked = a.Checked }).ToList().ToArray();
@@ -454,41 +454,41 @@ namespace LAYER
                 return;
             }
 
-            using (var d = new SelectFilterDialog(currentItems, title))
+            using (var filterDialog = new SelectFilterDialog(currentItems, title))
             {
-                if (d.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (filterDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     
                     switch (title)
                     {
                         case "Phases":
                             // Check Phases                   
-                            CheckCategoryFilters(d.SelectedItems, cat.Phases);
+                            CheckCategoryFilters(filterDialog.SelectedItems, cat.Phases);
                             break;
                         case "Worksets":
                             // Check Worksets
-                            CheckCategoryFilters(d.SelectedItems, cat.Worksets);
+                            CheckCategoryFilters(filterDialog.SelectedItems, cat.Worksets);
                             break;
                         case "Design Options": 
-                            CheckCategoryFilters(d.SelectedItems, cat.DesignOptions);
+                            CheckCategoryFilters(filterDialog.SelectedItems, cat.DesignOptions);
                             break;
                     }
                 }
             }
             // The filter arrays were changed in place, so the cell is redrawn to show the new
             // selection.
-            dataGridView1.UpdateCellValue(e.ColumnIndex, e.RowIndex);
+            categoriesGrid.UpdateCellValue(e.ColumnIndex, e.RowIndex);
         }
 
         /// <summary>
         /// The dialog's selection replaces the old state. Items matched by Id become checked, and
         /// every other item becomes unchecked, including when the selection is empty.
         /// </summary>
-        private void CheckCategoryFilters(FilterItem[] filterItems, Layer.Common.DataContracts.Filter[] categoryItems)
+        private void CheckCategoryFilters(FilterItem[] filterItems, Layer.Common.DataContracts.Filter[] filters)
         {
-            foreach (var cat in categoryItems)
+            foreach (var filter in filters)
             {               
-                cat.Checked = filterItems.Any(a => a.Id == cat.Id);
+                filter.Checked = filterItems.Any(a => a.Id == filter.Id);
             }
         }
 
@@ -529,21 +529,21 @@ namespace LAYER
 
         private void InitializeComponent()
         {
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle1 = new System.Windows.Forms.DataGridViewCellStyle();
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle2 = new System.Windows.Forms.DataGridViewCellStyle();
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle3 = new System.Windows.Forms.DataGridViewCellStyle();
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle4 = new System.Windows.Forms.DataGridViewCellStyle();
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle5 = new System.Windows.Forms.DataGridViewCellStyle();
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle6 = new System.Windows.Forms.DataGridViewCellStyle();
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle7 = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle headerStyle = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle defaultStyle = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle checkboxStyle = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle categoryStyle = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle phaseStyle = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle worksetStyle = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle designOptionStyle = new System.Windows.Forms.DataGridViewCellStyle();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AttachForm));
             this.attachButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
-            this.Description = new System.Windows.Forms.Label();
-            this.projectsDropDownList = new System.Windows.Forms.ComboBox();
             this.categoriesLabel = new System.Windows.Forms.Label();
-            this.label2 = new System.Windows.Forms.Label();
-            this.dataGridView1 = new System.Windows.Forms.DataGridView();
+            this.projectsDropDownList = new System.Windows.Forms.ComboBox();
+            this.projectLabel = new System.Windows.Forms.Label();
+            this.orLabel = new System.Windows.Forms.Label();
+            this.categoriesGrid = new System.Windows.Forms.DataGridView();
             this.checkbox = new System.Windows.Forms.DataGridViewCheckBoxColumn();
             this.category = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.elements = new System.Windows.Forms.DataGridViewTextBoxColumn();
@@ -557,7 +557,7 @@ namespace LAYER
             this.components = new System.ComponentModel.Container();
             this.categoriesToolTip = new System.Windows.Forms.ToolTip(this.components);
             this.addProjectLink = new System.Windows.Forms.LinkLabel();
-            ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.categoriesGrid)).BeginInit();
             this.syncPanel.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -565,12 +565,12 @@ namespace LAYER
             // 
             this.attachButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
             this.attachButton.AutoSize = true;
-            this.attachButton.BackColor = System.Drawing.Color.FromArgb(217, 216, 255);
+            this.attachButton.BackColor = Configuration.LayerBgPrimaryColor;
             this.attachButton.Cursor = System.Windows.Forms.Cursors.Hand;
-            this.attachButton.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(87, 81, 227);
+            this.attachButton.FlatAppearance.BorderColor = Configuration.LayerPrimaryColor;
             this.attachButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.attachButton.Font = new System.Drawing.Font("Arial", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.attachButton.ForeColor = System.Drawing.Color.FromArgb(87, 81, 227);
+            this.attachButton.ForeColor = Configuration.LayerPrimaryColor;
             this.attachButton.Location = new System.Drawing.Point(590, 553);
             this.attachButton.Margin = new System.Windows.Forms.Padding(8);
             this.attachButton.Name = "attachButton";
@@ -596,17 +596,17 @@ namespace LAYER
             this.cancelButton.UseVisualStyleBackColor = true;
             this.cancelButton.Click += new System.EventHandler(this.cancelButton_Click);
             // 
-            // Description
+            // categoriesLabel
             // 
-            this.Description.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.Description.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.Description.Location = new System.Drawing.Point(15, 85);
-            this.Description.Margin = new System.Windows.Forms.Padding(3);
-            this.Description.Name = "Description";
-            this.Description.Size = new System.Drawing.Size(647, 25);
-            this.Description.TabIndex = 7;
-            this.Description.Text = "2. SELECT CATEGORIES OF ELEMENTS TO KEEP IN SYNC WITH {0}";
-            this.Description.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.categoriesLabel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.categoriesLabel.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.categoriesLabel.Location = new System.Drawing.Point(15, 85);
+            this.categoriesLabel.Margin = new System.Windows.Forms.Padding(3);
+            this.categoriesLabel.Name = "categoriesLabel";
+            this.categoriesLabel.Size = new System.Drawing.Size(647, 25);
+            this.categoriesLabel.TabIndex = 7;
+            this.categoriesLabel.Text = "2. SELECT CATEGORIES OF ELEMENTS TO KEEP IN SYNC WITH {0}";
+            this.categoriesLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
             // projectsDropDownList
             // 
@@ -623,88 +623,88 @@ namespace LAYER
             this.projectsDropDownList.TabIndex = 1;
             this.projectsDropDownList.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.projectsDropDownList_DrawItem);
             this.projectsDropDownList.MeasureItem += new System.Windows.Forms.MeasureItemEventHandler(this.projectsDropDownList_MeasureItem);
-            this.projectsDropDownList.SelectedIndexChanged += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.projectsDropDownList.SelectedIndexChanged += new System.EventHandler(this.projectsDropDownList_SelectedIndexChanged);
             // 
-            // categoriesLabel
+            // projectLabel
             // 
-            this.categoriesLabel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.categoriesLabel.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.categoriesLabel.Location = new System.Drawing.Point(15, 10);
-            this.categoriesLabel.Margin = new System.Windows.Forms.Padding(3);
-            this.categoriesLabel.Name = "categoriesLabel";
-            this.categoriesLabel.Size = new System.Drawing.Size(647, 21);
-            this.categoriesLabel.TabIndex = 10;
-            this.categoriesLabel.Text = "1. SELECT A PROJECT TO ATTACH THIS MODEL TO:";
-            this.categoriesLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.projectLabel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.projectLabel.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.projectLabel.Location = new System.Drawing.Point(15, 10);
+            this.projectLabel.Margin = new System.Windows.Forms.Padding(3);
+            this.projectLabel.Name = "projectLabel";
+            this.projectLabel.Size = new System.Drawing.Size(647, 21);
+            this.projectLabel.TabIndex = 10;
+            this.projectLabel.Text = "1. SELECT A PROJECT TO ATTACH THIS MODEL TO:";
+            this.projectLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // label2
+            // orLabel
             // 
-            this.label2.Anchor = System.Windows.Forms.AnchorStyles.None;
-            this.label2.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.label2.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label2.Location = new System.Drawing.Point(408, -202);
-            this.label2.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(41, 22);
-            this.label2.TabIndex = 12;
-            this.label2.Text = "OR";
-            this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.orLabel.Anchor = System.Windows.Forms.AnchorStyles.None;
+            this.orLabel.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.orLabel.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.orLabel.Location = new System.Drawing.Point(408, -202);
+            this.orLabel.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
+            this.orLabel.Name = "orLabel";
+            this.orLabel.Size = new System.Drawing.Size(41, 22);
+            this.orLabel.TabIndex = 12;
+            this.orLabel.Text = "OR";
+            this.orLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
-            // dataGridView1
+            // categoriesGrid
             // 
-            this.dataGridView1.AllowUserToAddRows = false;
-            this.dataGridView1.AllowUserToDeleteRows = false;
-            this.dataGridView1.AllowUserToResizeRows = false;
-            this.dataGridView1.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.dataGridView1.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells;
-            this.dataGridView1.AutoSizeRowsMode = System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells;
-            dataGridViewCellStyle1.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
-            dataGridViewCellStyle1.BackColor = System.Drawing.SystemColors.Control;
-            dataGridViewCellStyle1.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            dataGridViewCellStyle1.ForeColor = System.Drawing.SystemColors.WindowText;
-            dataGridViewCellStyle1.Padding = new System.Windows.Forms.Padding(5);
-            dataGridViewCellStyle1.SelectionBackColor = System.Drawing.SystemColors.Highlight;
-            dataGridViewCellStyle1.SelectionForeColor = System.Drawing.SystemColors.HighlightText;
-            dataGridViewCellStyle1.WrapMode = System.Windows.Forms.DataGridViewTriState.True;
-            this.dataGridView1.ColumnHeadersDefaultCellStyle = dataGridViewCellStyle1;
-            this.dataGridView1.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-            this.dataGridView1.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
+            this.categoriesGrid.AllowUserToAddRows = false;
+            this.categoriesGrid.AllowUserToDeleteRows = false;
+            this.categoriesGrid.AllowUserToResizeRows = false;
+            this.categoriesGrid.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.categoriesGrid.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells;
+            this.categoriesGrid.AutoSizeRowsMode = System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells;
+            headerStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
+            headerStyle.BackColor = System.Drawing.SystemColors.Control;
+            headerStyle.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            headerStyle.ForeColor = System.Drawing.SystemColors.WindowText;
+            headerStyle.Padding = new System.Windows.Forms.Padding(5);
+            headerStyle.SelectionBackColor = System.Drawing.SystemColors.Highlight;
+            headerStyle.SelectionForeColor = System.Drawing.SystemColors.HighlightText;
+            headerStyle.WrapMode = System.Windows.Forms.DataGridViewTriState.True;
+            this.categoriesGrid.ColumnHeadersDefaultCellStyle = headerStyle;
+            this.categoriesGrid.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            this.categoriesGrid.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
             this.checkbox,
             this.category,
             this.elements,
             this.phase,
             this.workset,
             this.designOption});
-            dataGridViewCellStyle2.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
-            dataGridViewCellStyle2.BackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle2.Font = new System.Drawing.Font("Arial", 9F);
-            dataGridViewCellStyle2.ForeColor = System.Drawing.SystemColors.ControlText;
-            dataGridViewCellStyle2.Padding = new System.Windows.Forms.Padding(5);
-            dataGridViewCellStyle2.SelectionBackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle2.SelectionForeColor = System.Drawing.SystemColors.ControlText;
-            dataGridViewCellStyle2.WrapMode = System.Windows.Forms.DataGridViewTriState.False;
-            this.dataGridView1.DefaultCellStyle = dataGridViewCellStyle2;
-            this.dataGridView1.Location = new System.Drawing.Point(17, 133);
-            this.dataGridView1.Margin = new System.Windows.Forms.Padding(8);
-            this.dataGridView1.MultiSelect = false;
-            this.dataGridView1.Name = "dataGridView1";
-            this.dataGridView1.RowHeadersVisible = false;
-            this.dataGridView1.RowHeadersWidth = 102;
-            this.dataGridView1.RowTemplate.Height = 36;
-            this.dataGridView1.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.CellSelect;
-            this.dataGridView1.Size = new System.Drawing.Size(724, 364);
-            this.dataGridView1.TabIndex = 3;
-            this.dataGridView1.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellClick);
-            this.dataGridView1.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellContentClick);
-            this.dataGridView1.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellValueChanged);
+            defaultStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
+            defaultStyle.BackColor = System.Drawing.SystemColors.Window;
+            defaultStyle.Font = new System.Drawing.Font("Arial", 9F);
+            defaultStyle.ForeColor = System.Drawing.SystemColors.ControlText;
+            defaultStyle.Padding = new System.Windows.Forms.Padding(5);
+            defaultStyle.SelectionBackColor = System.Drawing.SystemColors.Window;
+            defaultStyle.SelectionForeColor = System.Drawing.SystemColors.ControlText;
+            defaultStyle.WrapMode = System.Windows.Forms.DataGridViewTriState.False;
+            this.categoriesGrid.DefaultCellStyle = defaultStyle;
+            this.categoriesGrid.Location = new System.Drawing.Point(17, 133);
+            this.categoriesGrid.Margin = new System.Windows.Forms.Padding(8);
+            this.categoriesGrid.MultiSelect = false;
+            this.categoriesGrid.Name = "categoriesGrid";
+            this.categoriesGrid.RowHeadersVisible = false;
+            this.categoriesGrid.RowHeadersWidth = 102;
+            this.categoriesGrid.RowTemplate.Height = 36;
+            this.categoriesGrid.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.CellSelect;
+            this.categoriesGrid.Size = new System.Drawing.Size(724, 364);
+            this.categoriesGrid.TabIndex = 3;
+            this.categoriesGrid.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.categoriesGrid_CellClick);
+            this.categoriesGrid.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.categoriesGrid_CellContentClick);
+            this.categoriesGrid.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.categoriesGrid_CellValueChanged);
             // 
             // checkbox
             // 
             this.checkbox.DataPropertyName = "Checked";
-            dataGridViewCellStyle3.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
-            dataGridViewCellStyle3.NullValue = false;
-            dataGridViewCellStyle3.SelectionBackColor = System.Drawing.SystemColors.Window;
-            this.checkbox.DefaultCellStyle = dataGridViewCellStyle3;
+            checkboxStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
+            checkboxStyle.NullValue = false;
+            checkboxStyle.SelectionBackColor = System.Drawing.SystemColors.Window;
+            this.checkbox.DefaultCellStyle = checkboxStyle;
             this.checkbox.FalseValue = "False";
             this.checkbox.HeaderText = "";
             this.checkbox.MinimumWidth = 50;
@@ -717,13 +717,13 @@ namespace LAYER
             // 
             this.category.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
             this.category.DataPropertyName = "Category";
-            dataGridViewCellStyle4.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
-            dataGridViewCellStyle4.BackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle4.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            dataGridViewCellStyle4.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
-            dataGridViewCellStyle4.SelectionBackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle4.SelectionForeColor = System.Drawing.SystemColors.ControlDarkDark;
-            this.category.DefaultCellStyle = dataGridViewCellStyle4;
+            categoryStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
+            categoryStyle.BackColor = System.Drawing.SystemColors.Window;
+            categoryStyle.Font = new System.Drawing.Font("Microsoft Sans Serif", 7.8F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            categoryStyle.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
+            categoryStyle.SelectionBackColor = System.Drawing.SystemColors.Window;
+            categoryStyle.SelectionForeColor = System.Drawing.SystemColors.ControlDarkDark;
+            this.category.DefaultCellStyle = categoryStyle;
             this.category.HeaderText = "CATEGORY";
             this.category.MinimumWidth = 12;
             this.category.Name = "category";
@@ -734,7 +734,7 @@ namespace LAYER
             // elements
             // 
             this.elements.DataPropertyName = "Count";
-            this.elements.DefaultCellStyle = dataGridViewCellStyle4;
+            this.elements.DefaultCellStyle = categoryStyle;
             this.elements.HeaderText = "ELEMENTS";
             this.elements.MinimumWidth = 12;
             this.elements.Name = "elements";
@@ -746,12 +746,12 @@ namespace LAYER
             // 
             this.phase.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill;
             this.phase.DataPropertyName = "Phase";
-            dataGridViewCellStyle5.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
-            dataGridViewCellStyle5.BackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle5.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
-            dataGridViewCellStyle5.SelectionBackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle5.SelectionForeColor = System.Drawing.SystemColors.ControlDarkDark;
-            this.phase.DefaultCellStyle = dataGridViewCellStyle5;
+            phaseStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
+            phaseStyle.BackColor = System.Drawing.SystemColors.Window;
+            phaseStyle.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
+            phaseStyle.SelectionBackColor = System.Drawing.SystemColors.Window;
+            phaseStyle.SelectionForeColor = System.Drawing.SystemColors.ControlDarkDark;
+            this.phase.DefaultCellStyle = phaseStyle;
             this.phase.HeaderText = "FILTER BY PHASE";
             this.phase.MinimumWidth = 12;
             this.phase.Name = "phase";
@@ -762,12 +762,12 @@ namespace LAYER
             // 
             this.workset.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill;
             this.workset.DataPropertyName = "Workset";
-            dataGridViewCellStyle6.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
-            dataGridViewCellStyle6.BackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle6.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
-            dataGridViewCellStyle6.SelectionBackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle6.SelectionForeColor = System.Drawing.SystemColors.ControlDarkDark;
-            this.workset.DefaultCellStyle = dataGridViewCellStyle6;
+            worksetStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
+            worksetStyle.BackColor = System.Drawing.SystemColors.Window;
+            worksetStyle.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
+            worksetStyle.SelectionBackColor = System.Drawing.SystemColors.Window;
+            worksetStyle.SelectionForeColor = System.Drawing.SystemColors.ControlDarkDark;
+            this.workset.DefaultCellStyle = worksetStyle;
             this.workset.HeaderText = "FILTER BY WORKSET";
             this.workset.MinimumWidth = 12;
             this.workset.Name = "workset";
@@ -778,13 +778,13 @@ namespace LAYER
             // 
             this.designOption.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill;
             this.designOption.DataPropertyName = "DesignOption";
-            dataGridViewCellStyle7.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
-            dataGridViewCellStyle7.BackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle7.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
-            dataGridViewCellStyle7.SelectionBackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle7.SelectionForeColor = System.Drawing.SystemColors.ControlDarkDark;
-            dataGridViewCellStyle7.WrapMode = System.Windows.Forms.DataGridViewTriState.False;
-            this.designOption.DefaultCellStyle = dataGridViewCellStyle7;
+            designOptionStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
+            designOptionStyle.BackColor = System.Drawing.SystemColors.Window;
+            designOptionStyle.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
+            designOptionStyle.SelectionBackColor = System.Drawing.SystemColors.Window;
+            designOptionStyle.SelectionForeColor = System.Drawing.SystemColors.ControlDarkDark;
+            designOptionStyle.WrapMode = System.Windows.Forms.DataGridViewTriState.False;
+            this.designOption.DefaultCellStyle = designOptionStyle;
             this.designOption.HeaderText = "FILTER BY DESIGN OPTIONS";
             this.designOption.MinimumWidth = 12;
             this.designOption.Name = "designOption";
@@ -856,7 +856,7 @@ namespace LAYER
             this.addProjectLink.TabStop = true;
             this.addProjectLink.Text = "Don't yet have a project? Create one in Layer first by clicking here";
             this.addProjectLink.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-            this.addProjectLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.addProjectButton_Click);
+            this.addProjectLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.addProjectLink_LinkClicked);
             // 
             // AttachForm
             // 
@@ -866,15 +866,15 @@ namespace LAYER
             this.ClientSize = new System.Drawing.Size(758, 614);
             this.ControlBox = false;
             this.Controls.Add(this.addProjectLink);
-            this.Controls.Add(this.dataGridView1);
+            this.Controls.Add(this.categoriesGrid);
             this.Controls.Add(this.refreshButton);
-            this.Controls.Add(this.label2);
+            this.Controls.Add(this.orLabel);
             this.Controls.Add(this.categoriesHelp);
-            this.Controls.Add(this.categoriesLabel);
+            this.Controls.Add(this.projectLabel);
             this.Controls.Add(this.projectsDropDownList);
             this.Controls.Add(this.cancelButton);
             this.Controls.Add(this.attachButton);
-            this.Controls.Add(this.Description);
+            this.Controls.Add(this.categoriesLabel);
             this.Controls.Add(this.syncPanel);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(4);
@@ -886,7 +886,7 @@ namespace LAYER
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Attach To {0}";
             this.Shown += new System.EventHandler(this.AttachForm_Shown);
-            ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.categoriesGrid)).EndInit();
             this.syncPanel.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -895,12 +895,12 @@ namespace LAYER
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.Button attachButton;
         private System.Windows.Forms.Button cancelButton;
-        private System.Windows.Forms.Label Description;
-        private System.Windows.Forms.ComboBox projectsDropDownList;
         private System.Windows.Forms.Label categoriesLabel;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.ComboBox projectsDropDownList;
+        private System.Windows.Forms.Label projectLabel;
+        private System.Windows.Forms.Label orLabel;
         private System.Windows.Forms.Button refreshButton;
-        private System.Windows.Forms.DataGridView dataGridView1;
+        private System.Windows.Forms.DataGridView categoriesGrid;
         private System.Windows.Forms.Label lblElementsToSync;
         private System.Windows.Forms.Panel syncPanel;
         private System.Windows.Forms.DataGridViewCheckBoxColumn checkbox;

@@ -11,12 +11,12 @@ namespace LAYER
     /// </summary>
     public class AdskCommandHandler : ICommand
     {
-        private string AssemblyName { get; set; }
+        private string AssemblyPath { get; set; }
         private string ClassName { get; set; }
 
-        public AdskCommandHandler(string assemblyName, string className)
+        public AdskCommandHandler(string assemblyPath, string className)
         {
-            this.AssemblyName = assemblyName;
+            this.AssemblyPath = assemblyPath;
             this.ClassName = className;
         }
 
@@ -30,19 +30,19 @@ namespace LAYER
         public void Execute(object parameter)
         {
             // Loads the assembly from the given path on every execute.
-            var assemblyPath = Assembly.LoadFrom(AssemblyName);
-            var typeInstance = assemblyPath.CreateInstance(ClassName);
+            var assembly = Assembly.LoadFrom(AssemblyPath);
+            var typeInstance = assembly.CreateInstance(ClassName);
 
             // The cast gives null if the class does not implement IExternalCommand.
-            var c = typeInstance as IExternalCommand;
+            var command = typeInstance as IExternalCommand;
 
             // The command receives null command data and a null element set, so it must not use
             // them.
             var commandData = default(ExternalCommandData);
-            var argument = string.Empty;
+            var message = string.Empty;
             var elements = default(ElementSet);
 
-            c.Execute(commandData, ref argument, elements);
+            command.Execute(commandData, ref message, elements);
         }
     }
 }

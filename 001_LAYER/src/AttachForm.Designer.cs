@@ -20,11 +20,11 @@ namespace LAYER {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AttachForm));
             this.attachButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
-            this.Description = new System.Windows.Forms.Label();
-            this.projectsDropDownList = new System.Windows.Forms.ComboBox();
             this.categoriesLabel = new System.Windows.Forms.Label();
-            this.label2 = new System.Windows.Forms.Label();
-            this.dataGridView1 = new System.Windows.Forms.DataGridView();
+            this.projectsDropDownList = new System.Windows.Forms.ComboBox();
+            this.projectLabel = new System.Windows.Forms.Label();
+            this.orLabel = new System.Windows.Forms.Label();
+            this.categoriesGrid = new System.Windows.Forms.DataGridView();
             this.checkbox = new System.Windows.Forms.DataGridViewCheckBoxColumn();
             this.category = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.elements = new System.Windows.Forms.DataGridViewTextBoxColumn();
@@ -38,7 +38,7 @@ namespace LAYER {
             this.components = new System.ComponentModel.Container();
             this.categoriesToolTip = new System.Windows.Forms.ToolTip(this.components);
             this.addProjectLink = new System.Windows.Forms.LinkLabel();
-            ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.categoriesGrid)).BeginInit();
             this.syncPanel.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -77,17 +77,17 @@ namespace LAYER {
             this.cancelButton.UseVisualStyleBackColor = true;
             this.cancelButton.Click += new System.EventHandler(this.cancelButton_Click);
             // 
-            // Description
+            // categoriesLabel
             // 
-            this.Description.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.Description.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.Description.Location = new System.Drawing.Point(15, 85);
-            this.Description.Margin = new System.Windows.Forms.Padding(3);
-            this.Description.Name = "Description";
-            this.Description.Size = new System.Drawing.Size(647, 25);
-            this.Description.TabIndex = 7;
-            this.Description.Text = "2. SELECT CATEGORIES OF ELEMENTS TO KEEP IN SYNC WITH {0}";
-            this.Description.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.categoriesLabel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.categoriesLabel.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.categoriesLabel.Location = new System.Drawing.Point(15, 85);
+            this.categoriesLabel.Margin = new System.Windows.Forms.Padding(3);
+            this.categoriesLabel.Name = "categoriesLabel";
+            this.categoriesLabel.Size = new System.Drawing.Size(647, 25);
+            this.categoriesLabel.TabIndex = 7;
+            this.categoriesLabel.Text = "2. SELECT CATEGORIES OF ELEMENTS TO KEEP IN SYNC WITH {0}";
+            this.categoriesLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
             // projectsDropDownList
             // 
@@ -104,41 +104,41 @@ namespace LAYER {
             this.projectsDropDownList.TabIndex = 1;
             this.projectsDropDownList.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.projectsDropDownList_DrawItem);
             this.projectsDropDownList.MeasureItem += new System.Windows.Forms.MeasureItemEventHandler(this.projectsDropDownList_MeasureItem);
-            this.projectsDropDownList.SelectedIndexChanged += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.projectsDropDownList.SelectedIndexChanged += new System.EventHandler(this.projectsDropDownList_SelectedIndexChanged);
             // 
-            // categoriesLabel
+            // projectLabel
             // 
-            this.categoriesLabel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.categoriesLabel.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.categoriesLabel.Location = new System.Drawing.Point(15, 10);
-            this.categoriesLabel.Margin = new System.Windows.Forms.Padding(3);
-            this.categoriesLabel.Name = "categoriesLabel";
-            this.categoriesLabel.Size = new System.Drawing.Size(647, 21);
-            this.categoriesLabel.TabIndex = 10;
-            this.categoriesLabel.Text = "1. SELECT A PROJECT TO ATTACH THIS MODEL TO:";
-            this.categoriesLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.projectLabel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.projectLabel.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.projectLabel.Location = new System.Drawing.Point(15, 10);
+            this.projectLabel.Margin = new System.Windows.Forms.Padding(3);
+            this.projectLabel.Name = "projectLabel";
+            this.projectLabel.Size = new System.Drawing.Size(647, 21);
+            this.projectLabel.TabIndex = 10;
+            this.projectLabel.Text = "1. SELECT A PROJECT TO ATTACH THIS MODEL TO:";
+            this.projectLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // label2
+            // orLabel
             // 
-            this.label2.Anchor = System.Windows.Forms.AnchorStyles.None;
-            this.label2.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.label2.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label2.Location = new System.Drawing.Point(408, -202);
-            this.label2.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(41, 22);
-            this.label2.TabIndex = 12;
-            this.label2.Text = "OR";
-            this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.orLabel.Anchor = System.Windows.Forms.AnchorStyles.None;
+            this.orLabel.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.orLabel.Font = new System.Drawing.Font("Arial", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.orLabel.Location = new System.Drawing.Point(408, -202);
+            this.orLabel.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
+            this.orLabel.Name = "orLabel";
+            this.orLabel.Size = new System.Drawing.Size(41, 22);
+            this.orLabel.TabIndex = 12;
+            this.orLabel.Text = "OR";
+            this.orLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
-            // dataGridView1
+            // categoriesGrid
             // 
-            this.dataGridView1.AllowUserToAddRows = false;
-            this.dataGridView1.AllowUserToDeleteRows = false;
-            this.dataGridView1.AllowUserToResizeRows = false;
-            this.dataGridView1.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.dataGridView1.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells;
-            this.dataGridView1.AutoSizeRowsMode = System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells;
+            this.categoriesGrid.AllowUserToAddRows = false;
+            this.categoriesGrid.AllowUserToDeleteRows = false;
+            this.categoriesGrid.AllowUserToResizeRows = false;
+            this.categoriesGrid.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.categoriesGrid.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells;
+            this.categoriesGrid.AutoSizeRowsMode = System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells;
             headerStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
             headerStyle.BackColor = System.Drawing.SystemColors.Control;
             headerStyle.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
@@ -147,9 +147,9 @@ namespace LAYER {
             headerStyle.SelectionBackColor = System.Drawing.SystemColors.Highlight;
             headerStyle.SelectionForeColor = System.Drawing.SystemColors.HighlightText;
             headerStyle.WrapMode = System.Windows.Forms.DataGridViewTriState.True;
-            this.dataGridView1.ColumnHeadersDefaultCellStyle = headerStyle;
-            this.dataGridView1.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-            this.dataGridView1.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
+            this.categoriesGrid.ColumnHeadersDefaultCellStyle = headerStyle;
+            this.categoriesGrid.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            this.categoriesGrid.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
             this.checkbox,
             this.category,
             this.elements,
@@ -164,20 +164,20 @@ namespace LAYER {
             defaultStyle.SelectionBackColor = System.Drawing.SystemColors.Window;
             defaultStyle.SelectionForeColor = System.Drawing.SystemColors.ControlText;
             defaultStyle.WrapMode = System.Windows.Forms.DataGridViewTriState.False;
-            this.dataGridView1.DefaultCellStyle = defaultStyle;
-            this.dataGridView1.Location = new System.Drawing.Point(17, 133);
-            this.dataGridView1.Margin = new System.Windows.Forms.Padding(8);
-            this.dataGridView1.MultiSelect = false;
-            this.dataGridView1.Name = "dataGridView1";
-            this.dataGridView1.RowHeadersVisible = false;
-            this.dataGridView1.RowHeadersWidth = 102;
-            this.dataGridView1.RowTemplate.Height = 36;
-            this.dataGridView1.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.CellSelect;
-            this.dataGridView1.Size = new System.Drawing.Size(724, 364);
-            this.dataGridView1.TabIndex = 3;
-            this.dataGridView1.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellClick);
-            this.dataGridView1.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellContentClick);
-            this.dataGridView1.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellValueChanged);
+            this.categoriesGrid.DefaultCellStyle = defaultStyle;
+            this.categoriesGrid.Location = new System.Drawing.Point(17, 133);
+            this.categoriesGrid.Margin = new System.Windows.Forms.Padding(8);
+            this.categoriesGrid.MultiSelect = false;
+            this.categoriesGrid.Name = "categoriesGrid";
+            this.categoriesGrid.RowHeadersVisible = false;
+            this.categoriesGrid.RowHeadersWidth = 102;
+            this.categoriesGrid.RowTemplate.Height = 36;
+            this.categoriesGrid.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.CellSelect;
+            this.categoriesGrid.Size = new System.Drawing.Size(724, 364);
+            this.categoriesGrid.TabIndex = 3;
+            this.categoriesGrid.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.categoriesGrid_CellClick);
+            this.categoriesGrid.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.categoriesGrid_CellContentClick);
+            this.categoriesGrid.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.categoriesGrid_CellValueChanged);
             // 
             // checkbox
             // 
@@ -348,15 +348,15 @@ namespace LAYER {
             this.ClientSize = new System.Drawing.Size(758, 614);
             this.ControlBox = false;
             this.Controls.Add(this.addProjectLink);
-            this.Controls.Add(this.dataGridView1);
+            this.Controls.Add(this.categoriesGrid);
             this.Controls.Add(this.refreshButton);
-            this.Controls.Add(this.label2);
+            this.Controls.Add(this.orLabel);
             this.Controls.Add(this.categoriesHelp);
-            this.Controls.Add(this.categoriesLabel);
+            this.Controls.Add(this.projectLabel);
             this.Controls.Add(this.projectsDropDownList);
             this.Controls.Add(this.cancelButton);
             this.Controls.Add(this.attachButton);
-            this.Controls.Add(this.Description);
+            this.Controls.Add(this.categoriesLabel);
             this.Controls.Add(this.syncPanel);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(4);
@@ -368,7 +368,7 @@ namespace LAYER {
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Attach To {0}";
             this.Shown += new System.EventHandler(this.AttachForm_Shown);
-            ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.categoriesGrid)).EndInit();
             this.syncPanel.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -376,12 +376,12 @@ namespace LAYER {
 
         private System.Windows.Forms.Button attachButton;
         private System.Windows.Forms.Button cancelButton;
-        private System.Windows.Forms.Label Description;
-        private System.Windows.Forms.ComboBox projectsDropDownList;
         private System.Windows.Forms.Label categoriesLabel;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.ComboBox projectsDropDownList;
+        private System.Windows.Forms.Label projectLabel;
+        private System.Windows.Forms.Label orLabel;
         private System.Windows.Forms.Button refreshButton;
-        private System.Windows.Forms.DataGridView dataGridView1;
+        private System.Windows.Forms.DataGridView categoriesGrid;
         private System.Windows.Forms.Label lblElementsToSync;
         private System.Windows.Forms.Panel syncPanel;
         private System.Windows.Forms.DataGridViewCheckBoxColumn checkbox;

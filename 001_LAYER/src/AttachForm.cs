@@ -34,13 +34,13 @@ namespace LAYER {
         private const string COLUMN_NAME_WORKSET = "Workset";
         private const string COLUMN_NAME_DESIGN_OPTION = "DesignOption";
 
-        public AttachForm(Document d, string documentId) {
+        public AttachForm(Document document, string documentId) {
             InitializeComponent();
 
             // The designer texts contain a {0} placeholder that is filled with the product name.
             this.Text = string.Format(this.Text, "Layer");
-            Description.Text = string.Format(Description.Text, "Layer");
             categoriesLabel.Text = string.Format(categoriesLabel.Text, "Layer");
+            projectLabel.Text = string.Format(projectLabel.Text, "Layer");
 
             attachButton.BackColor = Configuration.LayerBgPrimaryColor;
             attachButton.FlatAppearance.BorderColor = Configuration.LayerPrimaryColor;
@@ -48,12 +48,12 @@ namespace LAYER {
 
             // These lookups use the column Name set in the designer, so the constants must keep
             // matching those names.
-            dataGridView1.Columns[COLUMN_NAME_COUNT].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            dataGridView1.Columns[COLUMN_NAME_PHASE].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            dataGridView1.Columns[COLUMN_NAME_WORKSET].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            dataGridView1.Columns[COLUMN_NAME_DESIGN_OPTION].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+            categoriesGrid.Columns[COLUMN_NAME_COUNT].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+            categoriesGrid.Columns[COLUMN_NAME_PHASE].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+            categoriesGrid.Columns[COLUMN_NAME_WORKSET].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
+            categoriesGrid.Columns[COLUMN_NAME_DESIGN_OPTION].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
 
-            _doc = d;
+            _doc = document;
             _documentId = documentId;
         }
 
@@ -105,7 +105,7 @@ namespace LAYER {
             DialogResult = DialogResult.Cancel;
         }
 
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e) {
+        private void projectsDropDownList_SelectedIndexChanged(object sender, EventArgs e) {
             // The drop-down list holds Project objects, so the selection is cast to read its id.
             if (projectsDropDownList.SelectedItem != null) {
                 Project project = (Project)projectsDropDownList.SelectedItem;
@@ -116,7 +116,7 @@ namespace LAYER {
             }
         }
 
-        private void addProjectButton_Click(object sender, EventArgs e) {
+        private void addProjectLink_LinkClicked(object sender, EventArgs e) {
             System.Diagnostics.Process.Start("https://app.example/dashboard?modal=create-project");
         }
 
@@ -153,13 +153,13 @@ namespace LAYER {
             e.DrawFocusRectangle();
         }
 
-        private void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e) {
+        private void categoriesGrid_CellContentClick(object sender, DataGridViewCellEventArgs e) {
             // A checkbox edit stays pending until the cell loses focus. Committing it here makes
             // CellValueChanged fire, and the count update, right away.
-            dataGridView1.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            categoriesGrid.CommitEdit(DataGridViewDataErrorContexts.Commit);
         }
 
-        private void dataGridView1_CellValueChanged(object sender, DataGridViewCellEventArgs e) {
+        private void categoriesGrid_CellValueChanged(object sender, DataGridViewCellEventArgs e) {
             // CellValueChanged can fire during binding before the window exists, and BeginInvoke
             // needs a created handle.
             if (IsHandleCreated) {
@@ -167,21 +167,21 @@ namespace LAYER {
             }
         }
 
-        private void dataGridView1_CellClick(object sender, DataGridViewCellEventArgs e) {
+        private void categoriesGrid_CellClick(object sender, DataGridViewCellEventArgs e) {
             if (e.RowIndex < 0) {
                 return;
             }
 
-            if (e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_PHASE].Index
-                || e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_WORKSET].Index
-                || e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_DESIGN_OPTION].Index) {
+            if (e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_PHASE].Index
+                || e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_WORKSET].Index
+                || e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_DESIGN_OPTION].Index) {
                 // The row index addresses _categoriesVm directly, which depends on the ordering
                 // set when the grid is bound.
                 var category = _categoriesVm[e.RowIndex].GetCategoryItem();
                 FilterItem[] selectItemOptions = { };
                 var filterName = string.Empty;
 
-                if (e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_PHASE].Index) {
+                if (e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_PHASE].Index) {
                     filterName = "Phases";
                     selectItemOptions = category.Phases.Select(a => new FilterItem() {
                         Id = a.Id.ToString(),
@@ -190,7 +190,7 @@ namespace LAYER {
                     }).ToArray();
                 }
 
-                if (e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_WORKSET].Index) {
+                if (e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_WORKSET].Index) {
                     filterName = "Worksets";
                     selectItemOptions = category.Worksets.Select(a => new FilterItem() {
                         Id = a.Id.ToString(),
@@ -199,7 +199,7 @@ namespace LAYER {
                     }).ToArray();
                 }
 
-                if (e.ColumnIndex == dataGridView1.Columns[COLUMN_NAME_DESIGN_OPTION].Index) {
+                if (e.ColumnIndex == categoriesGrid.Columns[COLUMN_NAME_DESIGN_OPTION].Index) {
                     filterName = "Design Options";
                     selectItemOptions = category.DesignOptions.Select(a => new FilterItem() {
                         Id = a.Id.ToString(),
@@ -214,44 +214,43 @@ namespace LAYER {
                     return;
                 }
 
-                using (var afWindow = new SelectFilterDialog(selectItemOptions, filterName)) {
-                    if (afWindow.ShowDialog() == DialogResult.OK) {
+                using (var filterDialog = new SelectFilterDialog(selectItemOptions, filterName)) {
+                    if (filterDialog.ShowDialog() == DialogResult.OK) {
 
                         switch (filterName) {
                             case "Phases":
-                                CheckCategoryFilters(afWindow.SelectedItems, category.Phases);
+                                CheckCategoryFilters(filterDialog.SelectedItems, category.Phases);
                                 break;
                             case "Worksets":
-                                CheckCategoryFilters(afWindow.SelectedItems, category.Worksets);
+                                CheckCategoryFilters(filterDialog.SelectedItems, category.Worksets);
                                 break;
                             case "Design Options":
-                                CheckCategoryFilters(afWindow.SelectedItems, category.DesignOptions);
+                                CheckCategoryFilters(filterDialog.SelectedItems, category.DesignOptions);
                                 break;
                         }
                     }
                 }
                 // The filter arrays are edited in place, so the cell is repainted to show the new
                 // selection.
-                dataGridView1.UpdateCellValue(e.ColumnIndex, e.RowIndex);
+                categoriesGrid.UpdateCellValue(e.ColumnIndex, e.RowIndex);
             }
         }
 
         private void PopulateForm() {
             // These calls block the loading worker until each task finishes. An exception is
             // raised here and is not caught in this method.
-            var projectsDropdown = App.Instance.Container.Resolve<IProjectManager>().GetProjects(App.UserContext).Result;
+            var projects = App.Instance.Container.Resolve<IProjectManager>().GetProjects(App.UserContext).Result;
             var categories = App.Instance.Container.Resolve<IProjectManager>().GetCategories(App.UserContext).Result;
 
             //get current project if model is attached to a project
             var currentProjectResponse = App.Instance.Container.Resolve<IProjectManager>().GetProjectByRevitDocumentId(App.UserContext, _documentId).Result;
             // Any response code other than Success is treated as the model not being attached.
             var currentProject = currentProjectResponse.ResponseCode == ResponseCodeType.Success ? currentProjectResponse.Project : null;
-            // The variable holds the attached project's id, not categories; LoadCategories uses it
-            // to fetch that project's saved categories, and a null id leaves _currentCategories
-            // empty.
-            var currentCategories = currentProject?.Id;
+            // LoadCategories uses the attached project's id to fetch that project's saved
+            // categories, and a null id leaves _currentCategories empty.
+            var projectId = currentProject?.Id;
 
-            LoadCategories(currentCategories, categories);
+            LoadCategories(projectId, categories);
 
             // An already attached model is locked to its project. Setting SelectedIndex raises
             // SelectedIndexChanged, which records _selectedProjectId.
@@ -271,7 +270,7 @@ namespace LAYER {
                 InvokeUI(() => {
                     addProjectLink.Visible = true;
                     projectsDropDownList.Items.Clear();
-                    projectsDropDownList.Items.AddRange(projectsDropdown);
+                    projectsDropDownList.Items.AddRange(projects);
                     projectsDropDownList.DisplayMember = "Name";
                 });
             }
@@ -298,7 +297,7 @@ namespace LAYER {
             }
 
             InvokeUI(() => {
-                dataGridView1.Rows.Clear();
+                categoriesGrid.Rows.Clear();
                 var categoryViewModels = new List<CategoryViewModel>();
 
                 var revitPhases = _doc.GetPhases();
@@ -387,7 +386,7 @@ namespace LAYER {
 
                 var bind = new BindingSource(new BindingList<CategoryViewModel>(_categoriesVm), null);
 
-                dataGridView1.DataSource = bind;
+                categoriesGrid.DataSource = bind;
             });
         }
 
@@ -423,8 +422,8 @@ namespace LAYER {
                     RevitId = ((int)a.GetCategoryItem().CategoryType).ToString()
                 }).ToArray();
 
-                using (var messageBox = new SaveAndAttachDialog()) {
-                    if (messageBox.ShowDialog() == DialogResult.OK) {
+                using (var saveAndAttachDialog = new SaveAndAttachDialog()) {
+                    if (saveAndAttachDialog.ShowDialog() == DialogResult.OK) {
                         // This flag is written inside the queued UI block, so it is read only
                         // there.
                         var fileSaved = false;
@@ -439,7 +438,7 @@ namespace LAYER {
                                     // box has been dismissed. Failure cases leave the form open so
                                     // the user can retry.
                                     DialogResult = DialogResult.OK;
-                                    if (messageBox.CustomDialogResult == SaveAndAttachResult.AttachAndSave) {
+                                    if (saveAndAttachDialog.CustomDialogResult == SaveAndAttachResult.AttachAndSave) {
                                         // The document is saved only on success and only when the
                                         // user chose to attach and save.
                                         fileSaved = App.Instance.SaveCurrentDoc();
@@ -489,19 +488,19 @@ namespace LAYER {
             }
         }
 
-        private void InvokeUI(Action a) {
+        private void InvokeUI(Action action) {
             // Loading work runs off the UI thread inside LoadingForm, so every control change is
             // posted back to the form's thread without waiting.
-            this.BeginInvoke(new MethodInvoker(a));
+            this.BeginInvoke(new MethodInvoker(action));
         }
 
         /// <summary>
         /// This replaces every checked state. Items left out of the dialog selection become
         /// unchecked, and ids are matched as strings.
         /// </summary>
-        private void CheckCategoryFilters(FilterItem[] filterItems, Filter[] categoryItems) {
-            foreach (var cat in categoryItems) {
-                cat.Checked = filterItems.Any(a => a.Id == cat.Id);
+        private void CheckCategoryFilters(FilterItem[] filterItems, Filter[] filters) {
+            foreach (var filter in filters) {
+                filter.Checked = filterItems.Any(a => a.Id == filter.Id);
             }
         }
 

@@ -9,9 +9,9 @@ namespace LAYER.Forms
         /// Queues the action on the form's UI thread and returns without waiting; it requires the
         /// form's window handle to exist.
         /// </summary>
-        protected void InvokeUI(Action a)
+        protected void InvokeUI(Action action)
         {
-            this.BeginInvoke(new MethodInvoker(a));
+            this.BeginInvoke(new MethodInvoker(action));
         }
     }
 }

@@ -21,17 +21,17 @@ namespace LAYER.Forms
             acceptButton.FlatAppearance.BorderColor = Configuration.LayerPrimaryColor;
             acceptButton.ForeColor = Configuration.LayerPrimaryColor;
             Rows = rows;
-            dataGridView1.AutoGenerateColumns = false;
-            dataGridView1.DataSource = new BindingSource(new BindingList<SyncParameterViewModel>(rows), null);
+            changesGrid.AutoGenerateColumns = false;
+            changesGrid.DataSource = new BindingSource(new BindingList<SyncParameterViewModel>(rows), null);
         }
 
-        private void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
+        private void changesGrid_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             // Commits a checkbox toggle at once so CellValueChanged follows each click.
-            dataGridView1.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            changesGrid.CommitEdit(DataGridViewDataErrorContexts.Commit);
         }
 
-        private void dataGridView1_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        private void changesGrid_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             if (e.RowIndex < 0 || e.ColumnIndex != checkbox.Index)
             {
@@ -43,7 +43,7 @@ namespace LAYER.Forms
             {
                 change.Checked = row.Checked;
             }
-            dataGridView1.InvalidateRow(e.RowIndex);
+            changesGrid.InvalidateRow(e.RowIndex);
         }
 
         protected override void Dispose(bool disposing)
@@ -57,17 +57,17 @@ namespace LAYER.Forms
 
         private void InitializeComponent()
         {
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle1 = new System.Windows.Forms.DataGridViewCellStyle();
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle2 = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle headerStyle = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle defaultStyle = new System.Windows.Forms.DataGridViewCellStyle();
             this.titleLabel = new System.Windows.Forms.Label();
-            this.dataGridView1 = new System.Windows.Forms.DataGridView();
+            this.changesGrid = new System.Windows.Forms.DataGridView();
             this.checkbox = new System.Windows.Forms.DataGridViewCheckBoxColumn();
             this.elementName = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.categoryName = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.changeCount = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.acceptButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
-            ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.changesGrid)).BeginInit();
             this.SuspendLayout();
             // 
             // titleLabel
@@ -81,37 +81,37 @@ namespace LAYER.Forms
             this.titleLabel.Text = "SELECT THE ELEMENTS WHOSE PARAMETER CHANGES YOU ACCEPT";
             this.titleLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // dataGridView1
+            // changesGrid
             // 
-            this.dataGridView1.AllowUserToAddRows = false;
-            this.dataGridView1.AllowUserToDeleteRows = false;
-            this.dataGridView1.AllowUserToResizeRows = false;
-            this.dataGridView1.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.dataGridView1.AutoSizeRowsMode = System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells;
-            dataGridViewCellStyle1.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
-            dataGridViewCellStyle1.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            dataGridViewCellStyle1.Padding = new System.Windows.Forms.Padding(5);
-            this.dataGridView1.ColumnHeadersDefaultCellStyle = dataGridViewCellStyle1;
-            this.dataGridView1.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-            this.dataGridView1.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
+            this.changesGrid.AllowUserToAddRows = false;
+            this.changesGrid.AllowUserToDeleteRows = false;
+            this.changesGrid.AllowUserToResizeRows = false;
+            this.changesGrid.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.changesGrid.AutoSizeRowsMode = System.Windows.Forms.DataGridViewAutoSizeRowsMode.AllCells;
+            headerStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
+            headerStyle.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            headerStyle.Padding = new System.Windows.Forms.Padding(5);
+            this.changesGrid.ColumnHeadersDefaultCellStyle = headerStyle;
+            this.changesGrid.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            this.changesGrid.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
             this.checkbox,
             this.elementName,
             this.categoryName,
             this.changeCount});
-            dataGridViewCellStyle2.Font = new System.Drawing.Font("Arial", 9F);
-            dataGridViewCellStyle2.Padding = new System.Windows.Forms.Padding(5);
-            dataGridViewCellStyle2.SelectionBackColor = System.Drawing.SystemColors.Window;
-            dataGridViewCellStyle2.SelectionForeColor = System.Drawing.SystemColors.ControlText;
-            this.dataGridView1.DefaultCellStyle = dataGridViewCellStyle2;
-            this.dataGridView1.Location = new System.Drawing.Point(17, 41);
-            this.dataGridView1.MultiSelect = false;
-            this.dataGridView1.Name = "dataGridView1";
-            this.dataGridView1.RowHeadersVisible = false;
-            this.dataGridView1.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.CellSelect;
-            this.dataGridView1.Size = new System.Drawing.Size(645, 300);
-            this.dataGridView1.TabIndex = 1;
-            this.dataGridView1.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellContentClick);
-            this.dataGridView1.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellValueChanged);
+            defaultStyle.Font = new System.Drawing.Font("Arial", 9F);
+            defaultStyle.Padding = new System.Windows.Forms.Padding(5);
+            defaultStyle.SelectionBackColor = System.Drawing.SystemColors.Window;
+            defaultStyle.SelectionForeColor = System.Drawing.SystemColors.ControlText;
+            this.changesGrid.DefaultCellStyle = defaultStyle;
+            this.changesGrid.Location = new System.Drawing.Point(17, 41);
+            this.changesGrid.MultiSelect = false;
+            this.changesGrid.Name = "changesGrid";
+            this.changesGrid.RowHeadersVisible = false;
+            this.changesGrid.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.CellSelect;
+            this.changesGrid.Size = new System.Drawing.Size(645, 300);
+            this.changesGrid.TabIndex = 1;
+            this.changesGrid.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.changesGrid_CellContentClick);
+            this.changesGrid.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.changesGrid_CellValueChanged);
             // 
             // checkbox
             // 
@@ -182,7 +182,7 @@ namespace LAYER.Forms
             this.ClientSize = new System.Drawing.Size(679, 418);
             this.Controls.Add(this.cancelButton);
             this.Controls.Add(this.acceptButton);
-            this.Controls.Add(this.dataGridView1);
+            this.Controls.Add(this.changesGrid);
             this.Controls.Add(this.titleLabel);
             this.MaximizeBox = false;
             this.MinimizeBox = false;
@@ -191,13 +191,13 @@ namespace LAYER.Forms
             this.ShowIcon = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "INCOMING REVIT PARAMETER CHANGES";
-            ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.changesGrid)).EndInit();
             this.ResumeLayout(false);
         }
 
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.Label titleLabel;
-        private System.Windows.Forms.DataGridView dataGridView1;
+        private System.Windows.Forms.DataGridView changesGrid;
         private System.Windows.Forms.DataGridViewCheckBoxColumn checkbox;
         private System.Windows.Forms.DataGridViewTextBoxColumn elementName;
         private System.Windows.Forms.DataGridViewTextBoxColumn categoryName;

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using LAYER.Common;
 
 namespace LAYER.Forms; 
 
@@ -38,13 +39,13 @@ public class SaveParameterChangesForm : Form {
         SuspendLayout();
         acceptButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
         acceptButton.AutoSize = true;
-        acceptButton.BackColor = Color.FromArgb(217, 216, 255);
+        acceptButton.BackColor = Configuration.LayerBgPrimaryColor;
         acceptButton.Cursor = Cursors.Hand;
         acceptButton.DialogResult = DialogResult.Yes;
-        acceptButton.FlatAppearance.BorderColor = Color.FromArgb(87, 81, 227);
+        acceptButton.FlatAppearance.BorderColor = Configuration.LayerPrimaryColor;
         acceptButton.FlatStyle = FlatStyle.Flat;
         acceptButton.Font = new Font("Arial", 12F, FontStyle.Regular, GraphicsUnit.Point, 0);
-        acceptButton.ForeColor = Color.FromArgb(87, 81, 227);
+        acceptButton.ForeColor = Configuration.LayerPrimaryColor;
         acceptButton.Location = new Point(457, 67);
         acceptButton.Margin = new Padding(8, 8, 8, 8);
         acceptButton.Name = "acceptButton";
@@ -73,13 +74,13 @@ public class SaveParameterChangesForm : Form {
         titleLabel.Text = TITLE_LABEL;
         discardButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
         discardButton.AutoSize = true;
-        discardButton.BackColor = Color.FromArgb(217, 216, 255);
+        discardButton.BackColor = Configuration.LayerBgPrimaryColor;
         discardButton.Cursor = Cursors.Hand;
         discardButton.DialogResult = DialogResult.No;
-        discardButton.FlatAppearance.BorderColor = Color.FromArgb(87, 81, 227);
+        discardButton.FlatAppearance.BorderColor = Configuration.LayerPrimaryColor;
         discardButton.FlatStyle = FlatStyle.Flat;
         discardButton.Font = new Font("Arial", 12F, FontStyle.Regular, GraphicsUnit.Point, 0);
-        discardButton.ForeColor = Color.FromArgb(87, 81, 227);
+        discardButton.ForeColor = Configuration.LayerPrimaryColor;
         discardButton.Location = new Point(296, 67);
         discardButton.Margin = new Padding(8, 8, 8, 8);
         discardButton.Name = "discardButton";

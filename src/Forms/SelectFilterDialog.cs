@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using LAYER.Common;
 
 namespace LAYER.Forms;
 
@@ -13,7 +14,7 @@ public class SelectFilterDialog : Form {
     private Button updateButton;
     private Button cancelButton;
     private LinkLabel toggleLink;
-    private TableLayoutPanel tableLayoutPanel1;
+    private TableLayoutPanel buttonPanel;
 
     public FilterItem[] SelectedItems { get; private set; }
 
@@ -111,8 +112,8 @@ public class SelectFilterDialog : Form {
         updateButton = new Button();
         cancelButton = new Button();
         toggleLink = new LinkLabel();
-        tableLayoutPanel1 = new TableLayoutPanel();
-        tableLayoutPanel1.SuspendLayout();
+        buttonPanel = new TableLayoutPanel();
+        buttonPanel.SuspendLayout();
         SuspendLayout();
         filterLabel.AutoSize = true;
         filterLabel.Font = new Font("Arial", 9F);
@@ -134,12 +135,12 @@ public class SelectFilterDialog : Form {
         checkList.TabIndex = 3;
         checkList.ItemCheck += checkList_ItemCheck;
         updateButton.AutoSize = true;
-        updateButton.BackColor = Color.FromArgb(217, 216, 255);
+        updateButton.BackColor = Configuration.LayerBgPrimaryColor;
         updateButton.Dock = DockStyle.Fill;
-        updateButton.FlatAppearance.BorderColor = Color.FromArgb(87, 81, 227);
+        updateButton.FlatAppearance.BorderColor = Configuration.LayerPrimaryColor;
         updateButton.FlatStyle = FlatStyle.Flat;
         updateButton.Font = new Font("Arial", 12F);
-        updateButton.ForeColor = Color.FromArgb(87, 81, 227);
+        updateButton.ForeColor = Configuration.LayerPrimaryColor;
         updateButton.Location = new Point(277, 12);
         updateButton.Margin = new Padding(12);
         updateButton.Name = "updateButton";
@@ -174,27 +175,27 @@ public class SelectFilterDialog : Form {
         toggleLink.TextAlign = ContentAlignment.MiddleRight;
         toggleLink.VisitedLinkColor = Color.Blue;
         toggleLink.Click += toggleLink_Click;
-        tableLayoutPanel1.AutoSize = true;
-        tableLayoutPanel1.ColumnCount = 2;
-        tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
-        tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
-        tableLayoutPanel1.Controls.Add(cancelButton, 0, 0);
-        tableLayoutPanel1.Controls.Add(updateButton, 1, 0);
-        tableLayoutPanel1.Dock = DockStyle.Bottom;
-        tableLayoutPanel1.Location = new Point(0, 466);
-        tableLayoutPanel1.Margin = new Padding(0);
-        tableLayoutPanel1.Name = "tableLayoutPanel1";
-        tableLayoutPanel1.RowCount = 1;
-        tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
-        tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Absolute, 99F));
-        tableLayoutPanel1.Size = new Size(530, 65);
-        tableLayoutPanel1.TabIndex = 9;
+        buttonPanel.AutoSize = true;
+        buttonPanel.ColumnCount = 2;
+        buttonPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
+        buttonPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
+        buttonPanel.Controls.Add(cancelButton, 0, 0);
+        buttonPanel.Controls.Add(updateButton, 1, 0);
+        buttonPanel.Dock = DockStyle.Bottom;
+        buttonPanel.Location = new Point(0, 466);
+        buttonPanel.Margin = new Padding(0);
+        buttonPanel.Name = "buttonPanel";
+        buttonPanel.RowCount = 1;
+        buttonPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
+        buttonPanel.RowStyles.Add(new RowStyle(SizeType.Absolute, 99F));
+        buttonPanel.Size = new Size(530, 65);
+        buttonPanel.TabIndex = 9;
         AcceptButton = updateButton;
         BackColor = Color.White;
         CancelButton = cancelButton;
         ClientSize = new Size(530, 531);
         ControlBox = false;
-        Controls.Add(tableLayoutPanel1);
+        Controls.Add(buttonPanel);
         Controls.Add(toggleLink);
         Controls.Add(checkList);
         Controls.Add(filterLabel);
@@ -210,8 +211,8 @@ public class SelectFilterDialog : Form {
         StartPosition = FormStartPosition.CenterParent;
         Text = "Select {0} to sync";
         TopMost = true;
-        tableLayoutPanel1.ResumeLayout(false);
-        tableLayoutPanel1.PerformLayout();
+        buttonPanel.ResumeLayout(false);
+        buttonPanel.PerformLayout();
         ResumeLayout(false);
         PerformLayout();
     }

@@ -349,15 +349,15 @@ namespace LAYER.RevitUI
 
 
 
-            var ribbonRow = new RibbonRowPanel { Source = projectRibbonSource };
-            var ribbonRow2 = new RibbonRowPanel { Source = modelRibbonSource };
+            var projectRow = new RibbonRowPanel { Source = projectRibbonSource };
+            var modelRow = new RibbonRowPanel { Source = modelRibbonSource };
 
             var ribbonSource = new RibbonSubPanelSource();
-            ribbonSource.Items.Add(ribbonRow);
+            ribbonSource.Items.Add(projectRow);
             // The row break stacks the model row under the project row inside one row panel, so
             // both rows hide together through _projectRibbonRow.
             ribbonSource.Items.Add(new RibbonRowBreak());
-            ribbonSource.Items.Add(ribbonRow2);
+            ribbonSource.Items.Add(modelRow);
 
             // Only this outer row panel is toggled by Show.
             _projectRibbonRow = new RibbonRowPanel { Source = ribbonSource };

@@ -30,17 +30,16 @@ namespace Layer.Client.WpfControls
         }
 
         [STAThread]
-        public void Initialize(string key, string appName)
+        public void Initialize(string licenseKey, string appName)
         {
 
             // The browser profile lives under the roaming application data folder, one folder per
             // app name and per browser library version, so an upgrade starts with a fresh profile.
-            var localApplicationPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             // Two directory levels up from this assembly: the Chromium binaries are looked for
             // beside the add-in folder rather than next to the DLL.
-            var addinPath = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
-            var dataDir = Path.Combine(localApplicationPath, appName, "DotNetBrowserData", typeof(IBrowser).Assembly.GetName().Version.ToString());
-            var dotNetBrowserBaseDir = addinPath;
+            var dotNetBrowserBaseDir = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
+            var dataDir = Path.Combine(appDataPath, appName, "DotNetBrowserData", typeof(IBrowser).Assembly.GetName().Version.ToString());
             // Extraction is switched off, so the binaries must already sit in the base directory.
             var extractOptions = new BinariesExtractionOptions(false, dotNetBrowserBaseDir);
             extractOptions.Chromium64BitPreferred = true;
@@ -51,7 +50,7 @@ namespace Layer.Client.WpfControls
                 // inside the Revit dockable pane.
                 _engine = EngineFactory.Create(new EngineOptions.Builder
                 {
-                    LicenseKey = key,
+                    LicenseKey = licenseKey,
                     RenderingMode = RenderingMode.OffScreen,
                     UserDataDirectory = dataDir,
                     BinariesExtractionOptions = extractOptions
