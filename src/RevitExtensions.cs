@@ -204,37 +204,37 @@ namespace LAYER
       };
     }
 
-    private static List<Param> GetParamValues(Element e)
+    private static List<Param> GetParamValues(Element element)
     {
-      IList<Parameter> orderedParameters = e.GetOrderedParameters();
+      IList<Parameter> orderedParameters = element.GetOrderedParameters();
       List<Param> paramList = new List<Param>(orderedParameters.Count);
       foreach (Parameter item in orderedParameters)
       {
         // The Type or Instance label comes from the element itself, so when the element is a type
         // every own parameter is tagged Type.
-        AddParameter(paramList, item, IsElementType(e) ? "Type" : "Instance");
+        AddParameter(paramList, item, IsElementType(element) ? "Type" : "Instance");
       }
 
       // Order matters: own parameters come first, then room and space entries, then the type's
       // parameters. A name shared by instance and type can therefore appear twice, distinguished
       // only by Type.
-      AddRoomInformation(paramList, e);
-      AddTypeParameters(paramList, e);
+      AddRoomInformation(paramList, element);
+      AddTypeParameters(paramList, element);
       return paramList;
     }
 
-    private static void AddParameter(List<Param> paramList, Parameter p, string type)
+    private static void AddParameter(List<Param> paramList, Parameter parameter, string type)
     {
       string value = string.Empty;
       // Numeric and id storage go through AsValueString so the synced value is the formatted
       // display text with units rather than raw internal units.
-      if (p.StorageType == StorageType.Double || p.StorageType == StorageType.Integer || p.StorageType == StorageType.ElementId)
+      if (parameter.StorageType == StorageType.Double || parameter.StorageType == StorageType.Integer || parameter.StorageType == StorageType.ElementId)
       {
-        value = p.AsValueString();
+        value = parameter.AsValueString();
       }
       else
       {
-        value = p.AsString();
+        value = parameter.AsString();
       }
 
       // Only building the Param is guarded. A failure while reading the value above still
@@ -244,14 +244,14 @@ namespace LAYER
       {
         paramList.Add(new Param
         {
-          Id = p.Id.ToString(),
-          Name = p.Definition.Name,
+          Id = parameter.Id.ToString(),
+          Name = parameter.Definition.Name,
           Value = value,
           Type = type,
           Discipline = "",
-          ParameterGroup = LabelUtils.GetLabelForGroup(p.Definition.GetGroupTypeId()),
+          ParameterGroup = LabelUtils.GetLabelForGroup(parameter.Definition.GetGroupTypeId()),
           ParameterType = "",
-          StorageType = p.StorageType.ToString()
+          StorageType = parameter.StorageType.ToString()
         });
       }
       catch
@@ -266,7 +266,7 @@ namespace LAYER
         return;
       }
 
-      Room nullableRoom = null;
+      Room fromRoom = null;
       Room toRoom = null;
       Room room = null;
       Space space = null;
@@ -277,20 +277,20 @@ namespace LAYER
         // no phase matches, nothing is added.
         if (((Element)instance).GetPhaseStatus(phase.Id) is ElementOnPhaseStatus.New or ElementOnPhaseStatus.Existing)
         {
-          nullableRoom = instance.get_FromRoom(phase);
+          fromRoom = instance.get_FromRoom(phase);
           toRoom = instance.get_ToRoom(phase);
           room = instance.get_Room(phase);
           space = instance.get_Space(phase);
         }
       }
 
-      if (nullableRoom != null)
+      if (fromRoom != null)
       {
         paramList.Add(new Param
         {
-          Id = ((Element)nullableRoom).UniqueId.ToString(),
+          Id = ((Element)fromRoom).UniqueId.ToString(),
           Name = "From Room",
-          Value = ((Element)nullableRoom).Name,
+          Value = ((Element)fromRoom).Name,
           Type = "Instance",
           ParameterType = "Element",
           StorageType = "String"
@@ -352,10 +352,10 @@ namespace LAYER
         return;
       }
 
-      ElementType instance = element.Document.GetElement(id) as ElementType;
-      foreach (Parameter item in ((Element)instance).GetOrderedParameters())
+      ElementType elementType = element.Document.GetElement(id) as ElementType;
+      foreach (Parameter item in ((Element)elementType).GetOrderedParameters())
       {
-        AddParameter(paramList, item, IsElementType(instance) ? "Type" : "Instance");
+        AddParameter(paramList, item, IsElementType(elementType) ? "Type" : "Instance");
       }
     }
 

@@ -13,7 +13,7 @@ namespace LAYER.Contracts
 		Task<SyncResponse> AttachCategoriesToProject(UserContext userContext, Autodesk.Revit.DB.Document document, string documentId, Layer.Common.DataContracts.Category[] categories, string projectId);
 		Task<Project> UpdateProject(UserContext userContext, Project project);
 		Task<GetProjectResponse> GetProjectByRevitDocumentId(UserContext userContext, string documentId);
-		Task<GetProjectResponse> GetRelatedProjects(UserContext userContext, string documentId);
+		Task<GetProjectResponse> GetRelatedProjects(UserContext userContext, string fileName);
 		Task UpdateUserLinkPath(UserContext userContext, string projectId, string elementId, string elementExternalId, string modelRevitId);
 		Task<string[]> GetCategories(UserContext userContext);
 		Task<ProjectCategoriesResponse> GetProjectCategories(UserContext userContext, string projectId);

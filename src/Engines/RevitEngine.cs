@@ -29,14 +29,14 @@ namespace LAYER.Engines
                                                     .WherePasses(categoryFilter);
 
             List<Element> filteredElements = new List<Element>();
-            foreach (Element q in collector)
+            foreach (Element element in collector)
             {
-                Category category = q.Category;
+                Category category = element.Category;
                 // Elements without a category are dropped even though the category filter already
                 // matched them.
                 if (category != null)
                 {
-                    filteredElements.Add(q);
+                    filteredElements.Add(element);
                 }
             }
             return filteredElements.ToArray();
@@ -52,30 +52,30 @@ namespace LAYER.Engines
 
             // Get unique params
             FamilySymbol[] familySymbols = [.. GetFamilySymbolsForCategory(doc, (BuiltInCategory)categoryId)];
-            foreach (FamilySymbol fs in familySymbols)
+            foreach (FamilySymbol familySymbol in familySymbols)
             {
-                Param[] fsParams = fs.GetParams();
-                foreach (Param fp in fsParams)
+                Param[] fsParams = familySymbol.GetParams();
+                foreach (Param parameter in fsParams)
                 {
                     // Duplicate Ids across types and instances are skipped; the type's copy is
                     // kept over any instance copy.
-                    if (!allParams.ContainsKey(fp.Id))
+                    if (!allParams.ContainsKey(parameter.Id))
                     {
-                        allParams.Add(fp.Id, fp);
+                        allParams.Add(parameter.Id, parameter);
                     }
                 }
             }
             // This calls the private BuiltInCategory overload, which does not drop elements whose
             // Category is null.
             Element[] elements = [.. GetElementsForCategory(doc, (BuiltInCategory)categoryId)];
-            foreach (Element e in elements)
+            foreach (Element element in elements)
             {
-                Param[] eParams = e.GetParams();
-                foreach (Param ep in eParams)
+                Param[] eParams = element.GetParams();
+                foreach (Param parameter in eParams)
                 {
-                    if (!allParams.ContainsKey(ep.Id))
+                    if (!allParams.ContainsKey(parameter.Id))
                     {
-                        allParams.Add(ep.Id, ep);
+                        allParams.Add(parameter.Id, parameter);
                     }
                 }
             }

@@ -74,22 +74,22 @@ namespace LAYER.Engines
                 ElementMapping[] mappings = mappingsResponse.Mappings;
 
                 // Generate the document Ids
-                List<string> elementIds = [];
-                foreach (var e in syncElements)
+                List<string> documentIds = [];
+                foreach (var element in syncElements)
                 {
                     // An existing mapping for the same RevitId and ModelRevitId overrides any
                     // DocumentId sent by the client.
                     ElementMapping? mapped = mappings.FirstOrDefault(x =>
-                        string.Equals(x.RevitId, e.RevitId)
-                        && string.Equals(x.ModelRevitId, e.ModelRevitId));
+                        string.Equals(x.RevitId, element.RevitId)
+                        && string.Equals(x.ModelRevitId, element.ModelRevitId));
                     // Without a mapping the given DocumentId is kept, or one is built from the two
                     // ids, e.g. RevitId "123" and ModelRevitId "abc" give "123-abc".
-                    e.DocumentId = mapped == null ? e.DocumentId ?? e.RevitId + "-" + e.ModelRevitId : mapped.ElementId;
-                    elementIds.Add(e.DocumentId);
+                    element.DocumentId = mapped == null ? element.DocumentId ?? element.RevitId + "-" + element.ModelRevitId : mapped.ElementId;
+                    documentIds.Add(element.DocumentId);
                 }
 
                 // Check if elements exist
-                ElementExistResponse[] existResponses = await ModelAccessor.ProjectElementsExist(userContext, projectId, elementIds.ToArray());
+                ElementExistResponse[] existResponses = await ModelAccessor.ProjectElementsExist(userContext, projectId, documentIds.ToArray());
                 // key is the category id, value is the collection of properties
                 Dictionary<string, List<Param>> categoryParamMap = [];
 
@@ -328,7 +328,7 @@ namespace LAYER.Engines
                 return false;
             }
 
-            bool cancover = false;
+            bool failed = false;
 
             // Check Phase filte
             Filter[] phases = model?.Phases ?? [];
@@ -337,9 +337,9 @@ namespace LAYER.Engines
             if (phases.Any(a => !a.Checked)
                 && !(phases.FirstOrDefault(f => f.Id == element.CreatedPhaseId)?.Checked ?? false))
             {
-                cancover = true;
+                failed = true;
             }
-            if (cancover)
+            if (failed)
             {
                 return false;
             }
@@ -350,9 +350,9 @@ namespace LAYER.Engines
             if (worksets.Any(a => !a.Checked)
                 && !(worksets.FirstOrDefault(f => f.Id == element.WorksetId)?.Checked ?? false))
             {
-                cancover = true;
+                failed = true;
             }
-            if (cancover)
+            if (failed)
             {
                 return false;
             }
@@ -366,17 +366,17 @@ namespace LAYER.Engines
                 {
                     if (!(designOptions.FirstOrDefault(d => d.Id == "0")?.Checked ?? false))
                     {
-                        cancover = true;
+                        failed = true;
                     }
                 }
                 // Any other element passes only when its design option is listed and checked.
                 else if (!(designOptions.FirstOrDefault(f => f.Id == element.DesignOptionId)?.Checked ?? false))
                 {
-                    cancover = true;
+                    failed = true;
                 }
 
             }
-            if (cancover)
+            if (failed)
             {
                 return false;
             }

@@ -92,7 +92,7 @@ namespace LAYER.Managers
                 var models = project.ConnectedRevitModels?.ToList() ?? new List<RevitModel>();
 
                 var units = document.GetUnits();
-                var unitsDictionary = new List<UnitInfo>();
+                var unitInfos = new List<UnitInfo>();
 
                 foreach (var displayUnitType in CommonDisplayUnits)
                 {
@@ -110,7 +110,7 @@ namespace LAYER.Managers
                         displayUnitSymbol = LabelUtils.GetLabelForSymbol(symbolType);
                     }
 
-                    unitsDictionary.Add(new UnitInfo
+                    unitInfos.Add(new UnitInfo
                     {
                         Name = name,
                         Unit = LabelUtils.GetLabelForUnit(formatOptions.GetUnitTypeId()),
@@ -120,7 +120,7 @@ namespace LAYER.Managers
                     });
                 }
 
-                var unitsArray = unitsDictionary.ToArray();
+                var unitsArray = unitInfos.ToArray();
 
 
                 // An already connected model only has its name, unit type and units refreshed; its
@@ -169,16 +169,15 @@ namespace LAYER.Managers
                 if (saveProject == true)
                 {
                     project.ConnectedRevitModels = models.ToArray();
-                    var response = await this.UpdateProject(userContext, project);
-                    project = response;
+                    project = await this.UpdateProject(userContext, project);
                 }
 
                 //Get Parameter within categories and save them to categories parameter list
-                foreach (var c in categories)
+                foreach (var category in categories)
                 {
                     // RevitId must parse as an integer; otherwise Int32.Parse throws and no
                     // category or element is saved.
-                    c.Parameters = this.RevitEngine.GetParametersForCategory(document, Int32.Parse(c.RevitId));
+                    category.Parameters = this.RevitEngine.GetParametersForCategory(document, Int32.Parse(category.RevitId));
                 }
 
                 
@@ -201,13 +200,13 @@ namespace LAYER.Managers
                     var allElements = new Dictionary<string, SyncElement[]>();
                     var syncElements = new List<SyncElement>();
 
-                    foreach (var e in categoryElements)
+                    foreach (var element in categoryElements)
                     {
-                        var el = e.GetSyncElement(documentId);
+                        var syncElement = element.GetSyncElement(documentId);
                         // Every element of the attached categories is sent as an Add, even if it
                         // was synced before.
-                        el.SyncType = SyncType.Add;
-                        syncElements.Add(el);
+                        syncElement.SyncType = SyncType.Add;
+                        syncElements.Add(syncElement);
                     }
                     // All elements go under this single project's id, so SaveElements receives a
                     // one-entry dictionary.
@@ -261,11 +260,11 @@ namespace LAYER.Managers
         /// Gets the second projects which you are connected to either a revit model or a datalink model
         /// </summary>
         /// <param name="userContext"></param>
-        /// <param name="documentId"></param>
+        /// <param name="fileName"></param>
         /// <returns></returns>
-        public Task<GetProjectResponse> GetRelatedProjects(UserContext userContext, string documentId)
+        public Task<GetProjectResponse> GetRelatedProjects(UserContext userContext, string fileName)
         {
-            return this.ModelAccessor.GetRelatedProjects(userContext, documentId);
+            return this.ModelAccessor.GetRelatedProjects(userContext, fileName);
         }
 
         /// <summary>
@@ -538,17 +537,17 @@ namespace LAYER.Managers
             ParameterChange[] parameterChanges,
             bool discardChanges)
         {
-            foreach (var paracha in parameterChanges)
+            foreach (var parameterChange in parameterChanges)
             {
                 // Unchecked changes are rejected only when discarding; otherwise they keep their
                 // stage and are written back unchanged. Checked changes are always accepted.
-                if (paracha.Checked != true && discardChanges == true)
+                if (parameterChange.Checked != true && discardChanges == true)
                 {
-                    paracha.Stage = StageType.Rejected;
+                    parameterChange.Stage = StageType.Rejected;
                 }
-                else if (paracha.Checked == true)
+                else if (parameterChange.Checked == true)
                 {
-                    paracha.Stage = StageType.Accepted;
+                    parameterChange.Stage = StageType.Accepted;
                 }
             }
             // Every change passed in is written, whether or not its stage was changed here.

@@ -18,12 +18,10 @@ namespace LAYER.Service
 			// filters would match nothing useful.
 			if (categories == null || categories.Count == 0)
 			{
-				var elements = new FilteredElementCollector(doc)
+				return new FilteredElementCollector(doc)
 					.WhereElementIsNotElementType()
 					.Where(e => e.Category != null && e.Category.CategoryType == CategoryType.Model)
 					.ToList();
-
-				return elements;
 			}
 
 			var filters = categories
@@ -34,13 +32,11 @@ namespace LAYER.Service
 			// passes; the model-category check below still applies afterwards.
 			LogicalOrFilter orFilter = new LogicalOrFilter(filters);
 
-			var filteredElements = new FilteredElementCollector(doc)
+			return new FilteredElementCollector(doc)
 				.WherePasses(orFilter)
 				.WhereElementIsNotElementType()
 				.Where(e => e.Category != null && e.Category.CategoryType == CategoryType.Model)
 				.ToList();
-
-			return filteredElements;
 		}
 
 		/// <summary>

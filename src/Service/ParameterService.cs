@@ -42,8 +42,8 @@ namespace LAYER.Service
 
 				case StorageType.ElementId:
 					// A non-numeric value falls through and returns false rather than throwing.
-					if (int.TryParse(parameterChange.CurrentValue, out var _result))
-						return parameter.Set(new ElementId(_result));
+					if (int.TryParse(parameterChange.CurrentValue, out var elementIdValue))
+						return parameter.Set(new ElementId(elementIdValue));
 					break;
 
 				case StorageType.String:

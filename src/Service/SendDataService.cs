@@ -59,10 +59,10 @@ namespace LAYER.Service
         private List<LAYER.ViewModels.Object> GetCurtainWallInnerElements(ElementType elementType, Element element, Phase phase)
         {
             List<LAYER.ViewModels.Object> hierarchyObjects = new List<LAYER.ViewModels.Object>();
-            if (elementType is WallType ws && ws.Kind == WallKind.Curtain && element is Wall w)
+            if (elementType is WallType wallType && wallType.Kind == WallKind.Curtain && element is Wall wall)
             {
                 ElementClassFilter filter = new ElementClassFilter(typeof(FamilyInstance));
-                foreach (ElementId subElementId in w.GetDependentElements(filter))
+                foreach (ElementId subElementId in wall.GetDependentElements(filter))
                 {
                     if (_doc.GetElement(subElementId) is FamilyInstance mullion)
                     {
@@ -100,8 +100,7 @@ namespace LAYER.Service
                             continue;
                         }
                         FamilySymbol type = subElement.Symbol;
-                        int subElementId2 = subElement.Id.IntegerValue;
-                        hierarchyObjects.Add(new LAYER.ViewModels.Object(subElementId2, null, $"{type.FamilyName} [{subElement.Id}]"));
+                        hierarchyObjects.Add(new LAYER.ViewModels.Object(subElement.Id.IntegerValue, null, $"{type.FamilyName} [{subElement.Id}]"));
                     }
                 }
             }
@@ -137,7 +136,7 @@ namespace LAYER.Service
         /// </summary>
         private Dictionary<string, Dictionary<string, string>> AggregateParameters(bool isInstance, string elementTypeName, List<Parameter> parameters)
         {
-            Dictionary<string, Dictionary<string, string>> parametersPerPhase = new Dictionary<string, Dictionary<string, string>>();
+            Dictionary<string, Dictionary<string, string>> parametersByGroup = new Dictionary<string, Dictionary<string, string>>();
             foreach (var group in parameters.GroupBy(x => x.Definition.ParameterGroup))
             {
                 var parametersPerGroup = new Dictionary<string, string>();
@@ -208,9 +207,9 @@ namespace LAYER.Service
                 }
                 // Groups are keyed by their display label. Add throws if two distinct groups share
                 // the same label.
-                parametersPerPhase.Add(LabelUtils.GetLabelFor(group.Key), parametersPerGroup);
+                parametersByGroup.Add(LabelUtils.GetLabelFor(group.Key), parametersPerGroup);
             }
-            return parametersPerPhase;
+            return parametersByGroup;
         }
         
         public List<LocalFile> SendModelProperties(List<BuiltInCategory> categories)
@@ -311,13 +310,13 @@ namespace LAYER.Service
                             {
                                 continue;
                             }
-                            List<Parameter> typeParameters = element.GetOrderedParameters().ToList();
+                            List<Parameter> elementParameters = element.GetOrderedParameters().ToList();
                             string name = $"{element.Name} [{element.Id}]";
                             // Element-level parameters are aggregated with isInstance false, so no
                             // Type Name is added.
-                            Dictionary<string, Dictionary<string, string>> paramType = AggregateParameters(false, string.Empty, typeParameters);
-                            Collection objectType = new Collection(element.Id.IntegerValue, name, element.UniqueId, paramType);
-                            modelParametersData.data.collection.Add(objectType);
+                            Dictionary<string, Dictionary<string, string>> paramElement = AggregateParameters(false, string.Empty, elementParameters);
+                            Collection objectElement = new Collection(element.Id.IntegerValue, name, element.UniqueId, paramElement);
+                            modelParametersData.data.collection.Add(objectElement);
                         }
                     }
                 }

@@ -9,17 +9,17 @@ namespace LAYER.Services
         /// Null properties are left out of the JSON. The file goes in the ".layer" folder under the
         /// user profile, and a file with the same name is overwritten.
         /// </summary>
-        public static string WriteToFile(object modelParametersViewModel, string fileName)
+        public static string WriteToFile(object viewModel, string fileName)
         {
             var settings = new JsonSerializerSettings
             {
                 NullValueHandling = NullValueHandling.Ignore,
             };
 
-            string json = JsonConvert.SerializeObject(modelParametersViewModel, settings);
+            string json = JsonConvert.SerializeObject(viewModel, settings);
 
-            var documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            var folderPath = Path.Combine(documentsPath, ".layer");
+            var userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            var folderPath = Path.Combine(userProfilePath, ".layer");
 
             // CreateDirectory also creates any missing parent folders.
             if (!Directory.Exists(folderPath))

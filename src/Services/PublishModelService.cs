@@ -174,28 +174,28 @@ namespace LAYER.Services
                 {
                     // dynamic lets one variable serve for the cloud, server and file path members
                     // used below.
-                    dynamic cloudModelPath = doc.GetWorksharingCentralModelPath();
+                    dynamic centralModelPath = doc.GetWorksharingCentralModelPath();
 
-                    if (cloudModelPath.CloudPath)
+                    if (centralModelPath.CloudPath)
                     {
                         var cloudCacheRootPath = GetCloudModelCacheRoot(uIApplication);
 
                         var userFolder = uIApplication.Application.LoginUserId;
 
-                        fullPath = Path.Combine(cloudCacheRootPath, userFolder, $"{cloudModelPath.GetProjectGUID()}");
+                        fullPath = Path.Combine(cloudCacheRootPath, userFolder, $"{centralModelPath.GetProjectGUID()}");
 
                         if (doc.IsLinked)
                         {
-                            fullPath = Path.Combine(fullPath, "LinkedModels", $"{cloudModelPath.GetModelGUID()}.rvt");
+                            fullPath = Path.Combine(fullPath, "LinkedModels", $"{centralModelPath.GetModelGUID()}.rvt");
                         }
                         else
                         {
-                            fullPath = Path.Combine(fullPath, $"{cloudModelPath.GetModelGUID()}.rvt");
+                            fullPath = Path.Combine(fullPath, $"{centralModelPath.GetModelGUID()}.rvt");
                         }
 
                         localFile = new LocalFile(Path.GetFileName(doc.PathName), fullPath, doc.IsLinked);
                     }
-                    else if (!cloudModelPath.ServerPath)
+                    else if (!centralModelPath.ServerPath)
                     {
                         localFile = new LocalFile(Path.GetFileName(doc.PathName), doc.PathName, doc.IsLinked);
                     }
@@ -203,11 +203,11 @@ namespace LAYER.Services
                     {
                         // Server-hosted central models are copied into the temp folder,
                         // overwriting any earlier copy, so that a readable file exists to upload.
-                        fullPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(ModelPathUtils.ConvertModelPathToUserVisiblePath(cloudModelPath)));
+                        fullPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(ModelPathUtils.ConvertModelPathToUserVisiblePath(centralModelPath)));
 
-                        uIApplication.Application.CopyModel(cloudModelPath, fullPath, true);
+                        uIApplication.Application.CopyModel(centralModelPath, fullPath, true);
 
-                        localFile = new LocalFile(Path.GetFileName(ModelPathUtils.ConvertModelPathToUserVisiblePath(cloudModelPath)), fullPath, doc.IsLinked);
+                        localFile = new LocalFile(Path.GetFileName(ModelPathUtils.ConvertModelPathToUserVisiblePath(centralModelPath)), fullPath, doc.IsLinked);
                     }
                 }
                 else
@@ -283,9 +283,9 @@ namespace LAYER.Services
             var buffer = new StringBuilder(1024);
             // The empty-string default means a missing key yields zero characters read, which is
             // returned as an empty string.
-            var bytesRead = GetPrivateProfileString(section, key, string.Empty, buffer, (uint)buffer.Capacity, iniPath);
+            var charsRead = GetPrivateProfileString(section, key, string.Empty, buffer, (uint)buffer.Capacity, iniPath);
 
-            return bytesRead > 0 ? buffer.ToString() : string.Empty;
+            return charsRead > 0 ? buffer.ToString() : string.Empty;
         }
     }
 }

@@ -46,8 +46,8 @@ namespace LAYER.Engines
         {
             var result = new Dictionary<string, Param>();
 
-            var fsyms = GetFamilySymbolsForCategory(doc, (BuiltInCategory)categoryId);
-            foreach (var familySymbol in fsyms)
+            var familySymbols = GetFamilySymbolsForCategory(doc, (BuiltInCategory)categoryId);
+            foreach (var familySymbol in familySymbols)
             {
                 var parameters = familySymbol.GetParams();
                 foreach (var parameter in parameters)
