@@ -13,7 +13,7 @@ namespace LAYER.Engines
         /// </summary>
         public Element[] GetElementsForCategory(Document doc, int categoryId)
         {
-            var parameterFilter = new LogicalOrFilter(new List<ElementFilter>
+            var categoryFilter = new LogicalOrFilter(new List<ElementFilter>
             {
                 new ElementCategoryFilter((BuiltInCategory)categoryId)
             });
@@ -21,7 +21,7 @@ namespace LAYER.Engines
             var filteredElementCollector = new FilteredElementCollector(doc)
               .WhereElementIsViewIndependent()
               .WhereElementIsNotElementType()
-              .WherePasses(parameterFilter);
+              .WherePasses(categoryFilter);
 
             var result = new List<Element>();
             foreach (var element in filteredElementCollector)
@@ -94,7 +94,7 @@ namespace LAYER.Engines
         /// </summary>
         private IEnumerable<Element> GetElementsForCategory(Document doc, BuiltInCategory bic)
         {
-            var parameterFilter = new List<ElementFilter>
+            var categoryFilters = new List<ElementFilter>
             {
                 new ElementCategoryFilter(bic)
             };
@@ -102,7 +102,7 @@ namespace LAYER.Engines
             return new FilteredElementCollector(doc)
                 .WhereElementIsNotElementType()
                 .WhereElementIsViewIndependent()
-                .WherePasses(new LogicalOrFilter(parameterFilter))
+                .WherePasses(new LogicalOrFilter(categoryFilters))
                 .Cast<Element>();
         }
     }

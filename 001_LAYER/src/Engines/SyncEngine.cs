@@ -38,11 +38,11 @@ namespace LAYER.Engines
             var updateElements = new List<Element>();
             var deleteElements = new List<Element>();
             var createCategoryParameters = new List<SyncCategoryParameter>();
-            foreach (var p in projects)
+            foreach (var project in projects)
             {
                 //Get Project Categories
-                var projectId = p.Key;
-                var syncElements = p.Value;
+                var projectId = project.Key;
+                var syncElements = project.Value;
                 var categoriesResponse = await ModelAccessor.GetProjectCategories(userContext, projectId);
                 // A failure for any project returns at once, so nothing is saved for projects that
                 // were already processed in this call.
